@@ -25,7 +25,7 @@ internal static class BuildRules
         return new CodeMatcher(codes)
             .MatchStartForward(pieceEnabled)
             .ThrowIfInvalid("Unable to match IL sequence")
-            .Set(OpCodes.Nop)
+            .Set(OpCodes.Nop, null)
             .Insert(
                 new CodeInstruction(OpCodes.Ldarg_2),
                 new CodeInstruction(OpCodes.Call, requirePiece.Method)
@@ -39,7 +39,7 @@ internal static class BuildRules
     /// </summary>
     internal static bool RequirePiece(Piece piece, Player player)
     {
-        if (player.IsGodMode() || piece.m_name != "$piece_cartographytable")
+        if (player.InGodMode() || piece.m_name != "$piece_cartographytable")
         {
             return piece.m_enabled;
         }

@@ -1,5 +1,5 @@
 using HarmonyLib;
-using MapTrack;
+using Pin = ZenMap.MapTrack.Pin;
 using Zen.Lib;
 
 namespace ZenMap;

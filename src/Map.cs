@@ -12,6 +12,7 @@ using UnityEngine;
 using Zen.Interop;
 using Zen.Lib;
 using Zen.Lib.Controls;
+using Logging = Zen.Logging<ZenMap.Plugin>;
 
 namespace ZenMap
 {
@@ -517,7 +518,7 @@ namespace ZenMap
             {
                 // With no item given, parchment is taken from the inventory. Here item stays
                 // non-null when IsMapParchment accepts it.
-                item ??= user.GetInventory().GetItem("ZenMapParchment");
+                item ??= user.GetInventory().GetItem("ZenMapParchment", -1, true);
                 if (!item.IsMapParchment())
                 {
                     user.Message(MessageHud.MessageType.Center, "$msg_donthaveany $map_item_parchment");

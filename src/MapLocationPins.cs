@@ -114,7 +114,7 @@ namespace ZenMap
     /// Stands in for m_pins inside UpdatePins. Without a map item the player's own pins are used.
     /// With one, the merged list is built once and reused until ResetPinMarkers clears ValidPins.
     /// </summary>
-    private static List<Minimap.PinData> MergeLocationPins()
+    private static List<Minimap.PinData> MergeLocationPins(Minimap minimap)
     {
       if (!MapLocation.IsMapItem(out List<PinInfo> sharedPins))
         return Minimap.instance.m_pins;
@@ -205,7 +205,7 @@ namespace ZenMap
     private static IEnumerable<CodeInstruction> Minimap_UpdatePins_MergePins(IEnumerable<CodeInstruction> codes)
     {
       var pinsField = AccessTools.Field(typeof(Minimap), nameof(Minimap.m_pins));
-      Func<List<Minimap.PinData>> intercept = MergeLocationPins;
+      Func<Minimap, List<Minimap.PinData>> intercept = MergeLocationPins;
       return codes.Manipulator(
         code => code.Is(OpCodes.Ldfld, pinsField),
         code =>

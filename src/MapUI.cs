@@ -16,6 +16,8 @@ namespace ZenMap
     private static void Minimap_Start()
     {
       Init();
+      DisableOriginalIcons();
+      InitNavIcons();
     }
 
     private static RectTransform _iconPanel = null;

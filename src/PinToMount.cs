@@ -25,7 +25,7 @@ namespace ZenMap
                 Logging.Error("m_nview is not valid");
                 return;
             }
-            MapTrack.AddPin(tameable.m_nview.GetZDO(), true, MapTrack.DefaultPinType);
+            MapTrack.AddPin(tameable.m_nview.GetZDO(), true, MapTrack.MountPinType);
         }
 
         static void StopTracking(this Tameable tameable)

@@ -138,7 +138,7 @@ Pin visibility is shared at the table automatically."));
             if (Configs.CraftMapItemEnabled.Value)
             {
                 builder.AppendLine(HelpInfo.Format(Configs.CraftMapItemEnabled, false, true, true));
-                if (Configs.CraftMapItemRecraft.Value != MapRecraftOption.None)
+                if (Configs.CraftMapItemRecraft.Value != MapRecraftOption.Disabled)
                     builder.AppendLine(HelpInfo.Format(Configs.CraftMapItemRecraft, true, true, false));
             }
             if (Configs.CraftMapPinRefund.Value)

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using BepInEx.Logging;
+using UnityEngine;
+using Xunit;
+using ZenMap.Example;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZenMap.Tests;
+
+/// <summary>
+/// Each test runs in a fresh single-player world brought up by the example's host, with the plug-in
+/// loaded once per process as BepInEx does.
+/// </summary>
+public abstract class WorldTest : IDisposable, ILogListener
+{
+    protected readonly Player Player;
+    protected readonly List<string> Log = new();
+
+    protected WorldTest()
+    {
+        Host.LoadPlugin();
+        Logger.Listeners.Add(this);
+        Player = Host.StartWorld();
+    }
+
+    public void Dispose()
+    {
+        Logger.Listeners.Remove(this);
+        if (Game.instance) Host.StopWorld();
+    }
+
+    void ILogListener.LogEvent(object sender, LogEventArgs eventArgs) => Log.Add(eventArgs.Data.ToString());
+
+    protected static void Seconds(float seconds) => Engine.RunSeconds(seconds);
+}
