@@ -46,6 +46,7 @@ namespace Zen.Lib
     {
         void OnWorldStart();
         void OnShutdown();
+        void Log(string message);
         HelpInfo Help();
     }
 
@@ -67,13 +68,14 @@ namespace Zen.Lib
         protected void Awake()
         {
             Instance = (T)this;
+            Log.Info($"Loading {Info.Name} {Info.Version}");
             ZenLifecycle.Mods.Add(this);
             Lib.Config.Config.Bind(typeof(T).Assembly, Config);
             LoadTranslations();
             Setup();
             var harmony = new Harmony(Info.GUID);
             harmony.PatchAll(typeof(T).Assembly);
-            Log.Info($"Patched {harmony.GetPatchedMethods().Count()} game methods");
+            Log.Info($"Patched {harmony.GetPatchedMethods().Count()} game methods, every patch class applied");
             ZenLifecycle.Init();
             PrefabManager.OnVanillaPrefabsAvailable += RegisterItems;
             PrefabManager.Init();
@@ -110,6 +112,7 @@ namespace Zen.Lib
 
         void IZenMod.OnWorldStart() => WorldStart();
         void IZenMod.OnShutdown() => Shutdown();
+        void IZenMod.Log(string message) => Log.Info(message);
         HelpInfo IZenMod.Help() => GetHelpInfo();
     }
 
@@ -146,6 +149,7 @@ namespace Zen.Lib
             {
                 lifecycle._started = false;
                 lifecycle.Mod.OnShutdown();
+                lifecycle.Mod.Log("World shutdown");
             }
         }
 
