@@ -136,6 +136,8 @@ public class MapViewTests : WorldTest
         Assert.Contains("Selected pin group index: 4", Log);
         Open(0);
         Player.SetGodMode(false);
+        ZoneSystem.instance.RemoveGlobalKey("nomap");
+        Check(true);
         With(Configs.HidePlayerArrow, false, () => { Open(); Assert.True(arrow.enabled); });
     }
 
