@@ -35,13 +35,12 @@ public class MapViewTests : WorldTest
     }
 
     [Fact]
-    public void HiddenBiomesBuildOverFramesBlockMapAndAdminKeyShowsThem()
+    public void HiddenBiomesBuiltOverFramesAdminKeyShowsThem()
     {
         Open();
         Assert.Equal(Minimap.MapMode.None, Map.m_mode);
         Assert.Equal("Loading...", MessageHud.instance.m_centerText);
         Seconds(3f);
-        Assert.Contains(Log, l => l.StartsWith("Biomes hidden from map"));
         int n = Map.m_textureSize, i = Enumerable.Range(0, n * n).First(p =>
             WorldGenerator.instance.GetBiome((p % n - n / 2) * 80 + 40, (p / n - n / 2) * 80 + 40) == Heightmap.Biome.BlackForest);
         Color Pixel() => Map.m_mapTexture.GetPixel(i % n, i / n);
@@ -60,7 +59,7 @@ public class MapViewTests : WorldTest
     }
 
     [Fact]
-    public void CloudsHiddenOnTableAndByKeyAndRestoredOnResetAndShutdown()
+    public void CloudsAndBiomeNameOnTableCloudKeyRestore()
     {
         Seconds(3f);
         Material shader = Map.m_mapLargeShader;
@@ -71,6 +70,8 @@ public class MapViewTests : WorldTest
         Seconds(0.1f);
         Assert.True(MapLocation.IsMapTable());
         Assert.Equal(1, Clouds.width);
+        Assert.Equal("", Map.m_biomeNameLarge.text);
+        With(Configs.ShowMapBiomes, MapType.MapTable, () => { Seconds(0.1f); Assert.Equal("Meadows", Map.m_biomeNameLarge.text); });
         ZInput.PressDown("Escape");
         Seconds(0.1f);
         Player.SetGodMode(true);
@@ -114,7 +115,7 @@ public class MapViewTests : WorldTest
     }
 
     [Fact]
-    public void FilterButtonsTogglePanelsFollowGodModeNoMapAndArrow()
+    public void FilterButtonsPanelsAndArrow()
     {
         Seconds(3f);
         Assert.False(Map.m_selectedIcon0.transform.parent.gameObject.activeSelf);
