@@ -286,10 +286,10 @@ namespace ZenMap
                     Minimap.instance.ExploreAll();
             }
             
-            // The full map UI is shown when map use is enabled, or to god-mode players when the
-            // no-map key is set and no location is open.
+            // The full map UI is shown only to god-mode players, either when map use is enabled or
+            // when the no-map key is set and no location is open.
             MapUI.Show(IsNoMapKey && !MapLocation.InUse && IsGodMode ||
-                        !IsNoMapKey);
+                        !IsNoMapKey                     && IsGodMode);
         }
 
         private static void SetAspectRatio()

@@ -136,9 +136,10 @@ public class MapViewTests : WorldTest
         ship.onClick.Invoke();
         Assert.Contains("Selected pin group index: 4", Log);
         Open(0);
-        Player.SetGodMode(false);
         ZoneSystem.instance.RemoveGlobalKey("nomap");
         Check(true);
+        Player.SetGodMode(false);
+        Check(false);
         With(Configs.HidePlayerArrow, false, () => { Open(); Assert.True(arrow.enabled); });
     }
 
