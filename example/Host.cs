@@ -106,6 +106,9 @@ namespace ZenMap.Example
                 Prefab("Player_tombstone", typeof(ZNetView), typeof(TombStone)), lox, player,
                 Prefab("Vegvisir_Eikthyr", typeof(Vegvisir))
             };
+            Vegvisir vegvisir = others[3].GetComponent<Vegvisir>();
+            vegvisir.m_locationName = "Eikthyrnir";
+            vegvisir.m_pinName = "$enemy_eikthyr";
             return items.Concat(pieces).Concat(ships).Concat(others).ToArray();
         }
 

@@ -354,6 +354,7 @@ public class Chat : MonoBehaviour
         UpdateWorldTextField(wt);
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void UpdateWorldTextField(WorldTextInstance wt)
     {
         wt.m_textMeshField.text = wt.m_type == Talker.Type.Ping ? "PING" : wt.m_name + ": " + wt.m_text;
