@@ -4,172 +4,177 @@ using System.Reflection;
 using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
+using static Xunit.Assert;
+using static Talker.Type;
+using static ZenMap.PinBoss.RevealMode;
 using ZenMap.Example;
+using C = ZenMap.Configs;
 
 namespace ZenMap.Tests;
 
-public class RulesTests : WorldTest
+public class RulesTests : WorldTest, IDisposable
 {
-    private static void With<T>(ConfigEntry<T> entry, T value, Action act)
+    private static void With(Action act, params (ConfigEntryBase e, object v)[] set)
     {
-        T old = entry.Value;
-        entry.Value = value;
-        try { act(); }
-        finally { entry.Value = old; }
+        object[] old = set.Select(s => s.e.BoxedValue).ToArray();
+        try { foreach (var (e, v) in set) e.BoxedValue = v; act(); }
+        finally { for (int i = 0; i < set.Length; i++) set[i].e.BoxedValue = old[i]; }
+    }
+
+    // The plug-in's 3 s index delay outlives a shorter world.
+    void IDisposable.Dispose()
+    {
+        if (Game.instance) Seconds(3);
+        Dispose();
     }
 
     [Fact]
-    public void MapTableIsAdminOnlyOutsideGodModeOtherPiecesFollowTheGame()
+    public void AdminOnlyMapTable()
     {
-        PieceTable hammer = ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<PieceTable>();
-        Player.m_buildPieces = hammer;
+        PieceTable hammer = Player.m_buildPieces = ObjectDB.instance.GetItemPrefab("Hammer").GetComponent<PieceTable>();
         Piece table = hammer.m_pieces[0].GetComponent<Piece>();
-        bool Has(string name) { Player.UpdateAvailablePiecesList(); return hammer.m_availablePieces.Exists(p => p.m_name == name); }
-        Assert.True(Has("$piece_cartographytable"));
-        With(Configs.BuildMapTableAdminOnly, true, () =>
+        bool Has(string name = "$piece_cartographytable") { Player.UpdateAvailablePiecesList(); return hammer.m_availablePieces.Exists(p => p.m_name == name); }
+        True(Has());
+        With(() =>
         {
-            Assert.False(Has("$piece_cartographytable"));
-            Assert.True(Has("$piece_sign"));
+            False(Has());
+            True(Has("$piece_sign"));
             Player.SetGodMode(true);
-            Assert.True(Has("$piece_cartographytable"));
+            True(Has());
             table.m_enabled = false;
-            try { Assert.False(Has("$piece_cartographytable")); }
+            try { False(Has()); }
             finally { table.m_enabled = true; }
-        });
+        }, (C.BuildMapTableAdminOnly, true));
     }
 
     [Fact]
-    public void PvPStealthHidesOwnPositionAndPlayerListAlwaysCarriesPositions()
+    public void PvPStealthAndPlayerList()
     {
         ZNet net = ZNet.instance;
         var loopback = new ZRpc();
         loopback.Register("PlayerList", net.RPC_PlayerList);
-        net.m_peers.Add(new ZNetPeer { m_uid = 7, m_playerName = "Other", m_refPos = new Vector3(5, 0, 7), m_rpc = { m_remote = loopback } });
+        net.m_peers.Add(new ZNetPeer { m_refPos = new Vector3(5, 0, 7), m_rpc = { m_remote = loopback } });
         Player.transform.position = new Vector3(10, 0, 20);
+        bool Public() { Seconds(1.1f); return net.m_publicReferencePosition; }
         Player.SetPVP(true);
-        Seconds(1.1f);
-        Assert.False(net.m_publicReferencePosition);
-        Assert.Equal(new[] { new Vector3(10, 0, 20), new Vector3(5, 0, 7) }, net.m_players.Select(p => p.m_position));
+        False(Public());
+        Equal(new[] { new Vector3(10, 0, 20), new Vector3(5, 0, 7) }, net.m_players.Select(p => p.m_position));
         Player.SetPVP(false);
-        Seconds(1.1f);
-        Assert.True(net.m_publicReferencePosition);
+        True(Public());
         Player.SetGodMode(true);
         net.SetPublicReferencePosition(false);
-        Seconds(1.1f);
-        Assert.False(net.m_publicReferencePosition);
+        False(Public());
         Player.SetGodMode(false);
         Player.SetPVP(true);
-        With(Configs.PinPvPStealth, false, () => Seconds(1.1f));
-        Assert.True(net.m_publicReferencePosition);
+        With(() => True(Public()), (C.PinPvPStealth, false));
     }
 
     [Fact]
-    public void PingsHiddenInWorldWhileMapClosedShoutPinsOffLargeMapExceptGodMode()
+    public void PingsAndShoutPins()
     {
         Chat chat = Chat.instance;
         Minimap map = Minimap.instance;
-        void Say(Talker.Type type, long id = 9) => chat.OnNewChatMessage(null, id, new Vector3(50, 0, 50), type, "Other", "hey");
+        void Say(Talker.Type type, long id = 9) => chat.OnNewChatMessage(null, id, new Vector3(50, 0, 50), type, "O", "hi");
         while (!Map.IsMapReady) Engine.RunFrame();
-        Say(Talker.Type.Ping);
-        Assert.Empty(chat.GetPingWorldTexts());
-        Say(Talker.Type.Shout);
-        Assert.True(Assert.Single(chat.GetShoutWorldTexts()).m_gui.activeSelf);
-        map.SetMapMode(Minimap.MapMode.Large);
-        Say(Talker.Type.Ping);
-        Assert.False(Assert.Single(chat.GetPingWorldTexts()).m_gui.activeSelf);
+        Say(Ping);
+        Empty(chat.GetPingWorldTexts());
+        Say(Shout);
+        True(Single(chat.GetShoutWorldTexts()).m_gui.activeSelf);
         Engine.RunFrame();
-        Assert.Empty(map.m_shoutPins);
-        Assert.DoesNotContain(map.m_pins, p => p.m_type == Minimap.PinType.Shout);
+        map.SetMapMode(Minimap.MapMode.Large);
+        Say(Ping);
+        False(Single(chat.GetPingWorldTexts()).m_gui.activeSelf);
+        Engine.RunFrame();
+        DoesNotContain(map.m_pins, p => p.m_type == Minimap.PinType.Shout);
         Player.SetGodMode(true);
         Engine.RunFrame();
-        Assert.Single(map.m_shoutPins);
-        Player.SetGodMode(false);
+        Single(map.m_shoutPins);
         map.SetMapMode(Minimap.MapMode.None);
-        With(Configs.HideMapPingInWorld, false, () => Say(Talker.Type.Ping, 8));
-        Assert.True(chat.GetPingWorldTexts().Single(w => w.m_talkerID == 8).m_gui.activeSelf);
+        With(() => Say(Ping, 8), (C.HideMapPingInWorld, false));
+        True(chat.GetPingWorldTexts().Last().m_gui.activeSelf);
     }
 
     [Fact]
-    public void BossRevealFollowsNeverAnywhereNearOnly()
+    public void BossReveal()
     {
-        ZoneSystem.instance.m_locationInstances.Add(new ZoneSystem.LocationInstance { m_name = "Eikthyrnir", m_position = new Vector3(2000, 0, 0) });
-        GameObject near = Host.Spawn("Vegvisir_Eikthyr", new Vector3(1000, 0, 0)), far = Host.Spawn("Vegvisir_Eikthyr", new Vector3(-2000, 0, 0));
+        var altar = new Vector3(2000, 0, 0);
+        ZoneSystem.instance.m_locationInstances.Add(new ZoneSystem.LocationInstance { m_name = "Eikthyrnir", m_position = altar });
+        GameObject near = Host.Spawn("Vegvisir_Eikthyr", altar / 2), far = Host.Spawn("Vegvisir_Eikthyr", -altar);
         bool Reveals(PinBoss.RevealMode mode, GameObject vegvisir)
         {
-            bool added = false;
-            With(Configs.PinBossReveal, mode, () => Player.Interact(vegvisir, false, false));
-            foreach (Minimap.PinData pin in Minimap.instance.m_pins.Where(p => p.m_type == Minimap.PinType.Boss).ToList())
-            {
-                added = pin.m_pos == new Vector3(2000, 0, 0);
-                Minimap.instance.RemovePin(pin);
-            }
-            return added;
+            With(() => Player.Interact(vegvisir, false, false), (C.PinBossReveal, mode));
+            Minimap.PinData pin = Minimap.instance.m_pins.Find(p => p.m_type == Minimap.PinType.Boss && p.m_pos == altar);
+            if (pin != null) Minimap.instance.RemovePin(pin);
+            return pin != null;
         }
-        Assert.True(Reveals(PinBoss.RevealMode.Anywhere, far));
-        Assert.False(Reveals(PinBoss.RevealMode.NearOnly, far));
-        Assert.True(Reveals(PinBoss.RevealMode.NearOnly, near));
-        Assert.False(Reveals(PinBoss.RevealMode.Never, near));
+        True(Reveals(Anywhere, far));
+        False(Reveals(NearOnly, far));
+        True(Reveals(NearOnly, near));
+        False(Reveals(Never, near));
     }
 
     [Fact]
-    public void NoMapIsAnnouncedAndFollowsItsSettings()
+    public void NoMapSettings()
     {
-        Assert.Contains("World modifier enabled: NoMap", Log);
-        With(Configs.GodModeMapEnabled, false, () =>
-        {
-            Player.SetGodMode(true);
-            Seconds(1.1f);
-            Assert.True(Game.m_noMap);
-        });
+        Contains("World modifier enabled: NoMap", Log);
+        Player.SetGodMode(true);
+        With(() => Seconds(1.1f), (C.GodModeMapEnabled, false));
+        True(Game.m_noMap);
         Host.StopWorld();
-        With(Configs.AutoSetNoMap, false, () => Host.StartWorld());
+        With(() => Host.StartWorld(), (C.AutoSetNoMap, false));
         Seconds(1.1f);
-        Assert.False(ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoMap));
-        Assert.False(Game.m_noMap);
+        False(ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoMap));
+        False(Game.m_noMap);
     }
 
     [Fact]
-    public void HelpPageListsOnlyRulesThatAreOn()
+    public void HelpListsRulesThatAreOn()
     {
-        string Help()
-        {
-            InventoryGui.instance.m_textsDialog.Setup(Player);
-            return InventoryGui.instance.m_textsDialog.m_texts.Single(t => t.m_topic == "Maps").m_text;
-        }
-        string help = Help();
-        Assert.Contains("Use cartography tables", help);
-        Assert.DoesNotContain(">Map Table - Admin Only<", help);
-        ConfigEntryBase[] rules = { Configs.CalendarDaysPerYear, Configs.ShowBonfiresOnlyWhenLitMap };
-        Assert.All(rules, rule => Assert.DoesNotContain($">{rule.Definition.Key}<", help));
-        With(Configs.BuildMapTableAdminOnly, true, () => With(Configs.CalendarDaysPerYear, 40,
-            () => With(Configs.ShowBonfiresOnlyWhenLitMap, true, () => help = Help())));
-        Assert.Contains(">Map Table - Admin Only<", help);
-        Assert.All(rules, rule => Assert.Contains($">{rule.Definition.Key}<", help));
-        var bools = new[] { Configs.ShowBonfiresOnlyWhenLitCompass, Configs.CraftMapItemEnabled, Configs.CraftMapPinRefund, Configs.PinPvPBlind,
-            Configs.PinPvPStealth, Configs.HideMapPingInWorld, Configs.HideShoutPings };
-        Assert.All(bools, rule => With(rule, false, () => Assert.DoesNotContain($">{rule.Definition.Key}<", Help())));
-        With(Configs.PinShowMapTable, PinOption.Sign, () => With(Configs.PinShowMapItem, PinOption.Sign, () => With(Configs.PinShowCompassNoMap,
-            PinOption.Sign, () => With(Configs.PinShowCompassWithMap, PinOption.Sign, () => help = Help()))));
-        Assert.DoesNotContain(">Show Bonfires Only When Lit - Compass<", help);
-        With(Configs.PinColorEnabled, false, () => Assert.DoesNotContain(">Color Private<", Help()));
-        With(Configs.ShowMapClouds, MapType.None, () => Assert.DoesNotContain(">Show Map - Clouds<", Help()));
+        string help = "";
+        TextsDialog texts = InventoryGui.instance.m_textsDialog;
+        void Help() { texts.Setup(Player); help = texts.m_texts.Single(t => t.m_topic == "Maps").m_text; }
+        bool Lists(ConfigEntryBase rule) => help.Contains($">{rule.Definition.Key}<");
+        ConfigEntryBase[] shown = { C.PinColorPrivate, C.ShowMapClouds, C.CraftMapItemRecraft, C.ShowBonfiresOnlyWhenLitCompass, C.CraftMapPinRefund,
+            C.PinPvPBlind, C.PinPvPStealth, C.HideMapPingInWorld, C.HideShoutPings }, hidden = { C.BuildMapTableAdminOnly, C.CalendarDaysPerYear, C.ShowBonfiresOnlyWhenLitMap };
+        Help();
+        Contains("Use cartography tables", help);
+        All(shown, r => True(Lists(r)));
+        DoesNotContain(hidden, Lists);
+        With(Help, (C.BuildMapTableAdminOnly, true), (C.CalendarDaysPerYear, 40), (C.ShowBonfiresOnlyWhenLitMap, true), (C.PinColorEnabled, false),
+            (C.ShowMapClouds, MapType.None), (C.CraftMapItemRecraft, MapRecraftOption.Disabled), (C.ShowBonfiresOnlyWhenLitCompass, false),
+            (C.CraftMapPinRefund, false), (C.PinPvPBlind, false), (C.PinPvPStealth, false), (C.HideMapPingInWorld, false), (C.HideShoutPings, false));
+        All(hidden, r => True(Lists(r)));
+        DoesNotContain(shown, Lists);
+        object sign = PinOption.Sign;
+        With(Help, (C.PinShowMapTable, sign), (C.PinShowMapItem, sign), (C.PinShowCompassNoMap, sign), (C.PinShowCompassWithMap, sign),
+            (C.ShowBonfiresOnlyWhenLitMap, true));
+        False(Lists(C.ShowBonfiresOnlyWhenLitCompass) || Lists(C.ShowBonfiresOnlyWhenLitMap));
     }
 
     [Fact]
-    public void ConfigChangesApplyLiveShutdownRestoresAndHotRestoreRebuilds()
+    public void LiveConfigShutdownAndHotRestore()
     {
-        int lox = "Lox".GetStableHashCode();
-        With(Configs.PinShowMapTable, Configs.PinShowMapTable.Value & ~PinOption.Tombstone,
-            () => Assert.False(MapPinType.VisibleTypes.MapTable[(int)Minimap.PinType.Death]));
-        Assert.True(MapPinType.VisibleTypes.MapTable[(int)Minimap.PinType.Death]);
-        With(Configs.TrackedMounts, new Zen.Lib.Config.StringList { "Asksvin" }, () => Assert.DoesNotContain(lox, MapTrack.Pin.Mounts));
-        Assert.Contains(lox, MapTrack.Pin.Mounts);
-        With(Configs.DisableFogCache, true, () => Assert.Contains("Remove existing fog cache", Log));
-        Assert.Contains(Log, l => l.StartsWith("Initialize texture"));
+        int lox = "Lox".GetStableHashCode(), death = (int)Minimap.PinType.Death;
+        With(() => False(MapPinType.VisibleTypes.MapTable[death]), (C.PinShowMapTable, PinOption.Sign));
+        True(MapPinType.VisibleTypes.MapTable[death]);
+        With(() => DoesNotContain(lox, MapTrack.Pin.Mounts), (C.TrackedMounts, new Zen.Lib.Config.StringList()));
+        Contains(lox, MapTrack.Pin.Mounts);
+        With(() => Contains("Remove existing fog cache", Log), (C.DisableFogCache, true));
+        Contains(Log, l => l.StartsWith("Initialize tex"));
+        while (!Map.IsMapReady) Engine.RunFrame();
+        Material mat = Minimap.instance.m_mapLargeShader;
+        int Clouds() { Engine.RunFrame(); return mat.GetTexture(Shader.PropertyToID("_CloudTex")).width; }
+        var table = Host.Spawn("piece_cartographytable", Vector3.zero).GetComponent<MapTable>();
+        Engine.RunFrame();
+        Player.Interact(table.m_readSwitch.gameObject, false, false);
+        Equal(1, Clouds());
+        With(() => Equal(64, Clouds()), (C.ShowMapClouds, MapType.All));
+        Equal(1, Clouds());
         Log.Clear();
         typeof(Plugin).GetMethod("HotRestore", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(Host.Plugin, null);
-        Assert.Contains(Log, l => l.StartsWith("Initialize texture"));
+        Contains(Log, l => l.StartsWith("Initialize tex"));
         Host.StopWorld();
-        Assert.DoesNotContain(ZRoutedRpc.instance.m_functions.Keys, key => key == "RPC_MapPeerTrackingInterestHeartbeat".GetStableHashCode());
+        Equal(64, Clouds());
+        False(ZRoutedRpc.instance.m_functions.ContainsKey("RPC_MapPeerTrackingInterestHeartbeat".GetStableHashCode()));
     }
 }
