@@ -12,20 +12,13 @@ using C = ZenMap.Configs;
 
 namespace ZenMap.Tests;
 
-public class RulesTests : WorldTest, IDisposable
+public class RulesTests : WorldTest
 {
     private static void With(Action act, params (ConfigEntryBase e, object v)[] set)
     {
         object[] old = set.Select(s => s.e.BoxedValue).ToArray();
         try { foreach (var (e, v) in set) e.BoxedValue = v; act(); }
         finally { for (int i = 0; i < set.Length; i++) set[i].e.BoxedValue = old[i]; }
-    }
-
-    // The plug-in's 3 s index delay outlives a shorter world.
-    void IDisposable.Dispose()
-    {
-        if (Game.instance) Seconds(3);
-        Dispose();
     }
 
     [Fact]

@@ -29,6 +29,8 @@ public abstract class WorldTest : IDisposable, ILogListener
     {
         Logger.Listeners.Remove(this);
         if (Game.instance) Host.StopWorld();
+        // A test's world ends sooner than a game's: what the plug-in scheduled in it ends with it.
+        Host.Plugin.StopAllCoroutines();
     }
 
     void ILogListener.LogEvent(object sender, LogEventArgs eventArgs) => Log.Add(eventArgs.Data.ToString());
