@@ -506,7 +506,7 @@ namespace ZenMap
                         if (!item.IsNear(__instance.transform.position, Configs.CraftMapItemRecraftMaxRange.Value,
                                 out var distance))
                         {
-                            var message = "$piece_toofar: " + distance;
+                            var message = "$piece_toofar: " + MapLocation.ReadFrom(item)?.Position.DistanceToXZ(__instance.transform.position).ToString("0");
                             var icon = __instance.GetComponentInParent<Piece>()?.m_icon;
                             Player.m_localPlayer.Message(MessageHud.MessageType.TopLeft, message, icon: icon);
                             return;
