@@ -45,6 +45,7 @@ public class ItemDrop : MonoBehaviour
             return clone;
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public string GetTooltip(int stackOverride = -1) =>
             m_shared.m_description + "\n\n$item_weight: " + GetWeight().ToString("0.0") +
             (m_crafterName.Length > 0 ? "\n$item_crafter: " + m_crafterName : "");
