@@ -1000,8 +1000,9 @@ internal static class MapTrack
         var hash = zdo.GetPrefab();
         GameObject zprefab = ZNetScene.instance.GetPrefab(hash);
         // A sign that still shows its default text gets an empty label.
-        if (zprefab.TryGetComponent(out Sign sign) && zdo.GetString(ZDOVars.s_text, out string msg))
+        if (zprefab.TryGetComponent(out Sign sign))
         {
+            string msg = zdo.GetString(ZDOVars.s_text, sign.m_defaultText);
             return msg == sign.m_defaultText ? string.Empty : msg;
         }
 

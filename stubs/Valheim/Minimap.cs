@@ -286,7 +286,7 @@ public class Minimap : MonoBehaviour
         UpdateExplore(dt, player);
         UpdateMap(player, dt, inputDelay <= 0f);
         UpdateDynamicPins(dt);
-        UpdatePins();
+        if (m_pinUpdateRequired) { m_pinUpdateRequired = false; UpdatePins(); }
         UpdateBiome(player);
     }
 
@@ -312,6 +312,7 @@ public class Minimap : MonoBehaviour
         float zoom = m_mode == MapMode.Large ? m_largeZoom : m_smallZoom;
         Vector2 uv = WorldToMapPoint(centerPoint);
         Rect rect = new Rect(uv.x - zoom / 2f, uv.y - zoom / 2f, zoom, zoom);
+        m_pinUpdateRequired |= rect != m_mapImageLarge.uvRect;
         m_mapImageLarge.uvRect = rect;
         m_mapImageSmall.uvRect = rect;
     }
@@ -593,6 +594,7 @@ public class Minimap : MonoBehaviour
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void UpdateDynamicPins(float dt)
     {
         UpdateShoutPins();
