@@ -7,15 +7,17 @@ namespace ZenMap.Tests;
 
 public class SignPinTests : WorldTest
 {
-    private Sign Sign(Vector3 pos)
+    private Sign Sign(string text = null)
     {
-        Sign sign = Host.Spawn("sign", pos).GetComponent<Sign>();
+        Sign sign = Host.Spawn("sign", new Vector3(10, Player.transform.position.y, 20)).GetComponent<Sign>();
+        if (text != null) sign.SetText(text);
         Player.m_hovering = sign.gameObject;
         return sign;
     }
 
-    private ItemDrop.ItemData Add(string name, int n) => Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(name), n);
-    private ItemDrop.ItemData Pins(int n) { Add(MapPin.PrefabName, n); return Player.GetInventory().GetItem(MapPin.PrefabName, isPrefabName: true); }
+    private Inventory Inv => Player.GetInventory();
+    private ItemDrop.ItemData Add(string name, int n) => Inv.AddItem(ObjectDB.instance.GetItemPrefab(name), n);
+    private ItemDrop.ItemData Pins(int n) { Add(MapPin.PrefabName, n); return Inv.GetItem(MapPin.PrefabName, isPrefabName: true); }
     private static VariantDialog Dialog => Hud.instance.m_rootObject.GetComponentsInChildren<VariantDialog>(true).Single(d => d.name == "ZenMap_PinSelect");
     private void Use(ItemDrop.ItemData item) { Player.UseItem(null, item, false); Seconds(0.1f); }
     private static Minimap.PinData PinOf(Sign sign) => MapTrack.FindPin(sign.m_nview.GetZDO());
@@ -34,35 +36,25 @@ public class SignPinTests : WorldTest
     {
         GameObject prefab = ObjectDB.instance.GetItemPrefab(MapPin.PrefabName);
         Recipe recipe = ObjectDB.instance.GetRecipe(prefab.GetComponent<ItemDrop>().m_itemData);
-        Assert.Equal(2, recipe.m_amount);
-        Assert.Null(recipe.m_craftingStation);
+        Assert.Equal((2, null, 1), (recipe.m_amount, recipe.m_craftingStation, recipe.m_minStationLevel));
         Assert.Equal(new[] { "BronzeNails", "LeatherScraps" }, recipe.m_resources.Select(r => r.m_resItem.name));
+        var entries = new BepInEx.Configuration.ConfigEntryBase[] { Configs.CraftMapPinStation, Configs.CraftMapPinStationLevel,
+            Configs.CraftMapPinAmount, Configs.CraftMapPinStackSize, Configs.CraftMapPinResources };
         try
         {
-            Configs.CraftMapPinStation.Value = "Workbench";
-            Configs.CraftMapPinStationLevel.Value = 3;
-            Configs.CraftMapPinAmount.Value = 5;
-            Configs.CraftMapPinStackSize.Value = 20;
-            Configs.CraftMapPinResources.Value = new() { "Wood:4" };
-            Assert.Equal("piece_workbench", recipe.m_craftingStation.name);
-            Assert.Equal(3, recipe.m_minStationLevel);
-            Assert.Equal(5, recipe.m_amount);
+            object[] values = { "Workbench", 3, 5, 20, new Zen.Lib.Config.StringList { "Wood:4" } };
+            for (int i = 0; i < entries.Length; i++) entries[i].BoxedValue = values[i];
+            Assert.Equal(("piece_workbench", 3, 5), (recipe.m_craftingStation.name, recipe.m_minStationLevel, recipe.m_amount));
             Assert.Equal(20, prefab.GetComponent<ItemDrop>().m_itemData.m_shared.m_maxStackSize);
-            Assert.Equal(4, recipe.m_resources.Single(r => r.m_resItem.name == "Wood").m_amount);
+            Assert.Equal(("Wood", 4), recipe.m_resources.Select(r => (r.m_resItem.name, r.m_amount)).Single());
         }
-        finally
-        {
-            foreach (var entry in new BepInEx.Configuration.ConfigEntryBase[] { Configs.CraftMapPinStation, Configs.CraftMapPinStationLevel,
-                         Configs.CraftMapPinAmount, Configs.CraftMapPinStackSize, Configs.CraftMapPinResources })
-                entry.BoxedValue = entry.DefaultValue;
-        }
+        finally { foreach (var entry in entries) entry.BoxedValue = entry.DefaultValue; }
     }
 
     [Fact]
     public void PinChooserAddsLabelledPinAndUsesOneMapPin()
     {
-        Sign sign = Sign(new Vector3(10, 0, 20));
-        sign.SetText("Mine");
+        Sign sign = Sign("Mine");
         ItemDrop.ItemData pins = Pins(3);
         InventoryGui.instance.Show(null);
         Use(pins);
@@ -74,8 +66,7 @@ public class SignPinTests : WorldTest
         Seconds(0.1f);
         Assert.False(MapPinSelect.IsOpen);
         Minimap.PinData pin = PinOf(sign);
-        Assert.Equal(MapPinIcon.GetPinTypeFromResourceName("pickaxe"), pin.m_type);
-        Assert.Equal("Mine", pin.GetLabel());
+        Assert.Equal((MapPinIcon.GetPinTypeFromResourceName("pickaxe"), "Mine"), (pin.m_type, pin.GetLabel()));
         Assert.Equal(2, pins.m_stack);
         Assert.Equal("Pin added", Center);
     }
@@ -83,7 +74,7 @@ public class SignPinTests : WorldTest
     [Fact]
     public void ChooserClosesOnEscapeGamepadBOrInventoryAndDefaultTextGivesEmptyLabel()
     {
-        Sign sign = Sign(new Vector3(10, 0, 20));
+        Sign sign = Sign();
         ItemDrop.ItemData pins = Pins(2);
         foreach (System.Action close in new System.Action[] { () => ZInput.PressDown("Escape"), () => ZInput.PressDown("JoyButtonB"), () => InventoryGui.instance.Show(null) })
         {
@@ -104,7 +95,7 @@ public class SignPinTests : WorldTest
     public void IndoorsRefusesPin()
     {
         Player.transform.position = new Vector3(0, 3500, 0);
-        Sign(new Vector3(10, 3500, 20));
+        Sign();
         ItemDrop.ItemData pins = Pins(1);
         Use(pins);
         Assert.False(MapPinSelect.IsOpen);
@@ -115,13 +106,13 @@ public class SignPinTests : WorldTest
     [Fact]
     public void HoverMarksPinnedSignAndPromptFollowsInventory()
     {
-        Sign sign = Sign(new Vector3(10, 0, 20));
+        Sign sign = Sign();
         Assert.DoesNotContain("pin", sign.GetHoverText());
         Pins(1);
         Assert.EndsWith("Add pin", sign.GetHoverText());
         Minimap.PinData pin = Pinned(sign, 2);
         Assert.EndsWith("Remove pin", sign.GetHoverText());
-        Player.GetInventory().GetAllItems().Clear();
+        Inv.GetAllItems().Clear();
         string text = sign.GetHoverText();
         Assert.Contains("\nSign «\n", text);
         Assert.DoesNotContain("pin", text);
@@ -133,17 +124,17 @@ public class SignPinTests : WorldTest
     [Fact]
     public void PinOrHammerRemovesPinWithRefundOrNoRoom()
     {
-        Sign sign = Sign(new Vector3(10, 0, 20));
+        Sign sign = Sign();
         Pinned(sign);
         ItemDrop.ItemData hammer = Add("Hammer", 1);
         for (int i = 0; i < 31; i++) Add("Wood", 50);
         Use(hammer);
         Assert.Equal("Not enough room", Center);
         Assert.NotNull(PinOf(sign));
-        Player.GetInventory().RemoveItem(Player.GetInventory().GetAllItems().Last(), 50);
+        Inv.RemoveItem(Inv.GetAllItems().Last(), 50);
         Use(hammer);
         Assert.Null(PinOf(sign));
-        Assert.Equal(1, Player.GetInventory().GetItem(MapPin.PrefabName, isPrefabName: true).m_stack);
+        Assert.Equal(1, Pins(0).m_stack);
         Use(hammer);
         Assert.Equal("$msg_cantuseon", Center);
         try
@@ -152,8 +143,7 @@ public class SignPinTests : WorldTest
             Pinned(sign);
             Use(Pins(1));
             Assert.Null(PinOf(sign));
-            Assert.Equal("Removed", Center);
-            Assert.Equal(2, Pins(0).m_stack);
+            Assert.Equal(("Removed", 2), (Center, Pins(0).m_stack));
         }
         finally { Configs.CraftMapPinRefund.Value = true; }
     }
@@ -172,28 +162,24 @@ public class SignPinTests : WorldTest
     [Fact]
     public void RightClickOnMapPinAsksBeforeRemoving()
     {
-        Sign sign = Sign(new Vector3(10, 0, 20));
-        sign.SetText("Camp");
-        Minimap.PinData pin = OnLargeMap(sign);
-        ZInput.PressDown("Mouse1");
-        Seconds(0.1f);
-        var popup = (YesNoPopup)UnifiedPopup.s_popups.Peek();
-        Assert.Equal("Remove pin", popup.m_header);
-        Assert.StartsWith("Camp\n", popup.m_text);
-        popup.m_noCallback();
-        Seconds(0.1f);
-        Assert.Contains(pin, Minimap.instance.m_pins);
-        ZInput.PressDown("Mouse1");
-        Seconds(0.1f);
-        ((YesNoPopup)UnifiedPopup.s_popups.Peek()).m_yesCallback();
-        Assert.DoesNotContain(pin, Minimap.instance.m_pins);
-        Assert.False(UnifiedPopup.IsVisible());
+        Minimap.PinData pin = OnLargeMap(Sign("Camp"));
+        for (int yes = 0; yes < 2; yes++)
+        {
+            ZInput.PressDown("Mouse1");
+            Seconds(0.1f);
+            var popup = (YesNoPopup)UnifiedPopup.s_popups.Peek();
+            Assert.Equal(("Remove pin", "Camp\n\nAre you sure?"), (popup.m_header, popup.m_text));
+            (yes == 1 ? popup.m_yesCallback : popup.m_noCallback)();
+            Seconds(0.1f);
+            Assert.Equal(yes == 0, Minimap.instance.m_pins.Contains(pin));
+            Assert.False(UnifiedPopup.IsVisible());
+        }
     }
 
     [Fact]
     public void LabelsShowUnderCursorOrWhileKeyHeld()
     {
-        Minimap.PinData pin = OnLargeMap(Sign(new Vector3(10, 0, 20)));
+        Minimap.PinData pin = OnLargeMap(Sign());
         GameObject label = pin.m_NamePinData.PinNameText.gameObject;
         Assert.True(label.activeSelf);
         Minimap.instance.CenterMap(pin.m_pos + new Vector3(100, 0, 0));
