@@ -593,6 +593,7 @@ public class Minimap : MonoBehaviour
         }
     }
 
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void UpdateDynamicPins(float dt)
     {
         UpdateShoutPins();
