@@ -36,6 +36,7 @@ internal static class InventoryCheck
         if (IsValid(inv))
         {
             _isFound = false;
+            HaveMap = false;
         }
     }
 

@@ -41,6 +41,7 @@ public class Humanoid : Character
     public GameObject m_hovering;
     public EffectList m_equipEffects = new();
 
+    public override void Awake() { base.Awake(); m_inventory = new("Inventory", null, 8, 4); }
     public Inventory GetInventory() => m_inventory;
     public GameObject GetHoverObject() => m_hovering;
 
