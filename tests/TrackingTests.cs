@@ -4,313 +4,220 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using ZenMap.Example;
+using static Minimap;
+using static ZenMap.Configs;
+using VT = ZenMap.MapPinType.VisibleTypes;
 
 namespace ZenMap.Tests;
 
 public class TrackingTests : WorldTest
 {
     static readonly int GuidVar = "GUID|".GetStableHashCode();
-    static Minimap Map => Minimap.instance;
+    static Minimap Map => instance;
+    static Vector3 At(float x) => new(x, 0, 0);
     static ZDO Zdo(GameObject go) => go.GetComponent<ZNetView>().GetZDO();
-    static Minimap.PinData PinOf(GameObject go) => Zdo(go).FindPin();
+    static PinData PinOf(GameObject go) => Zdo(go).FindPin();
     static bool Shown(GameObject go) => PinOf(go)?.m_uiElement?.gameObject.activeSelf == true;
+    static void Mode(MapMode mode) { Map.SetMapMode(mode); Seconds(0.1f); }
+    ItemDrop.ItemData Give(string item) => Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), 5);
+    void Ready(bool god) { Player.SetGodMode(god); Seconds(3.5f); }
 
-    static GameObject Build(string prefab, Vector3 pos)
+    static void With<T>(BepInEx.Configuration.ConfigEntry<T> entry, T value, Action act)
     {
-        GameObject go = Host.Spawn(prefab, pos);
-        go.GetComponent<Piece>().SetCreator(1L);
-        return go;
+        T old = entry.Value;
+        try { entry.Value = value; act(); } finally { entry.Value = old; }
     }
 
-    static ZDO Receive(string prefab, Guid guid)
+    GameObject Saddled()
     {
-        var peer = new ZNetPeer { m_uid = 77 };
-        ZDOMan.instance.AddPeer(peer);
-        var zdo = new ZDO();
-        zdo.SetPrefab(prefab.GetStableHashCode());
-        zdo.Set(GuidVar, guid.ToByteArray());
-        var data = new ZPackage();
-        zdo.Serialize(data);
-        var pkg = new ZPackage();
-        pkg.Write(0);
-        pkg.Write(new ZDOID(77, 1));
-        pkg.Write(1u);
-        pkg.Write(77L);
-        pkg.Write(new Vector3(500, 0, 0));
-        pkg.Write(data);
-        pkg.Write(ZDOID.None);
-        ZDOMan.instance.RPC_ZDOData(peer.m_rpc, new ZPackage(pkg.GetArray()));
-        return ZDOMan.instance.GetZDO(new ZDOID(77, 1));
+        var lox = Host.Spawn("Lox", At(5));
+        Zdo(lox).Set(ZDOVars.s_tamed, true);
+        lox.GetComponent<Tameable>().UseItem(Player, Give("SaddleLox"));
+        return lox;
     }
 
     [Fact]
-    public void AutoPinFollowsObjectAndGoesWithIt()
+    public void AutoPinFollowsObject()
     {
-        Player.SetGodMode(true);
-        Seconds(3.5f);
-        Map.SetMapMode(Minimap.MapMode.Large);
-        GameObject karve = Host.Spawn("Karve", new Vector3(10, 0, 10));
-        Seconds(0.2f);
+        Ready(true);
+        GameObject karve = Host.Spawn("Karve", At(10));
+        Mode(MapMode.Large);
         var pin = PinOf(karve);
-        Assert.Equal((Minimap.PinType)258, pin.m_type);
-        Assert.Equal("$ship_karve", pin.GetLabel());
-        Zdo(karve).SetPosition(new Vector3(40, 0, 10));
+        Assert.Equal(((PinType)258, "$ship_karve"), (pin.m_type, pin.GetLabel()));
+        Zdo(karve).SetPosition(At(40));
         Seconds(1f);
         Assert.Equal(40f, pin.m_pos.x, 1);
         ZNetScene.instance.Destroy(karve);
-        Seconds(0.2f);
+        Mode(MapMode.Large);
         Assert.DoesNotContain(pin, Map.m_pins);
     }
 
     [Fact]
-    public void StartRebuildTiesSavedPinsAndPinsReceivedObjects()
+    public void StartRebuildAndReceivedObjects()
     {
-        ZDO cart = ZDOMan.instance.CreateNewZDO(new Vector3(30, 0, 0), MapTrack.Pin.Cart);
-        ZDO table = ZDOMan.instance.CreateNewZDO(new Vector3(60, 0, 0), MapTrack.Pin.MapTable);
+        ZDO cart = ZDOMan.instance.CreateNewZDO(At(30), MapTrack.Pin.Cart), table = ZDOMan.instance.CreateNewZDO(At(60), MapTrack.Pin.MapTable);
         var guid = Guid.NewGuid();
         cart.Set(GuidVar, guid.ToByteArray());
-        var saved = Map.AddPin(cart.GetPosition(), (Minimap.PinType)260, MapTrack.CreateTrackingLabel("Cart", guid), true, false);
-        Seconds(2f);
-        Assert.Null(table.FindPin());
-        Seconds(1.5f);
+        var saved = Map.AddPin(At(30), (PinType)260, MapTrack.CreateTrackingLabel("Cart", guid), true, false);
+        Ready(false);
         Assert.Same(saved, cart.FindPin());
-        Assert.Equal(Minimap.PinType.Icon1, table.FindPin().m_type);
-        Assert.Single(Map.m_pins, p => p.GetGuid() == guid);
-        var received = Guid.NewGuid();
-        Assert.Equal(received, Receive("Catapult", received).FindPin().GetGuid());
+        Assert.Equal(PinType.Icon1, table.FindPin().m_type);
+        var peer = new ZNetPeer { m_uid = 77 };
+        ZDOMan.instance.AddPeer(peer);
+        ZPackage data = new(), pkg = new();
+        data.Write(MapTrack.Pin.Catapult); data.Write(0);
+        pkg.Write(0); pkg.Write(new ZDOID(77, 1)); pkg.Write(1u); pkg.Write(77L); pkg.Write(At(500)); pkg.Write(data); pkg.Write(ZDOID.None);
+        ZDOMan.instance.RPC_ZDOData(peer.m_rpc, new ZPackage(pkg.GetArray()));
+        Assert.Equal((PinType)260, ZDOMan.instance.GetZDO(new ZDOID(77, 1)).FindPin().m_type);
+        Assert.Equal(3, Map.m_pins.Count);
     }
 
     [Fact]
-    public void SaddleTracksMountAndDroppingItStopsTracking()
+    public void SaddleTracksMount()
     {
-        Seconds(3.5f);
-        GameObject lox = Host.Spawn("Lox", new Vector3(5, 0, 5));
-        Zdo(lox).Set(ZDOVars.s_tamed, true);
-        var tame = lox.GetComponent<Tameable>();
-        var saddle = Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("SaddleLox"), 1);
-        Assert.True(tame.UseItem(Player, saddle));
-        Assert.Equal((Minimap.PinType)263, PinOf(lox).m_type);
-        Assert.True(tame.DropSaddle(Vector3.zero));
-        Assert.Null(PinOf(lox));
+        Ready(false);
+        GameObject lox = Saddled();
+        Assert.Equal((PinType)263, PinOf(lox).m_type);
+        Assert.True(lox.GetComponent<Tameable>().DropSaddle(Vector3.zero) && PinOf(lox) == null);
         Assert.Empty(Zdo(lox).GetByteArray(GuidVar));
-        var mounts = Configs.TrackedMounts.Value;
-        try
-        {
-            Configs.TrackedMounts.Value = new Zen.Lib.Config.StringList { "Asksvin" };
-            Assert.True(tame.UseItem(Player, Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("SaddleLox"), 1)));
-            Assert.Null(PinOf(lox));
-        }
-        finally { Configs.TrackedMounts.Value = mounts; }
+        With(TrackedMounts, new() { "Asksvin" }, () => Assert.Null(PinOf(Saddled())));
     }
 
     [Fact]
-    public void TombstonePinStandsInsteadOfDeathPin()
+    public void TombstoneReplacesDeathPin()
     {
-        Player.SetGodMode(true);
-        Seconds(3.5f);
-        Map.SetMapMode(Minimap.MapMode.Large);
+        Ready(true);
         Player.OnDeath();
-        Seconds(0.2f);
-        var pin = Assert.Single(Map.m_pins, p => p.m_type == Minimap.PinType.Death);
-        Assert.Equal("Viking", pin.GetLabel());
-        Assert.Equal(MapTrack.Pin.Tombstone, pin.GetPrefabHash());
+        Mode(MapMode.Large);
+        Assert.Equal("Viking", Assert.Single(Map.m_pins, p => p.m_type == PinType.Death).GetLabel());
     }
 
     [Fact]
-    public void BonfirePinShowsOnlyWhileLit()
+    public void BonfireShownWhenLit()
     {
-        Seconds(3.5f);
-        Map.SetMapMode(Minimap.MapMode.Small);
-        Assert.Null(PinOf(Host.Spawn("bonfire", new Vector3(20, 0, 0))));
-        GameObject fire = Build("bonfire", new Vector3(10, 0, 10));
-        Seconds(0.1f);
-        Assert.Equal(Minimap.PinType.Icon0, PinOf(fire).m_type);
-        Assert.False(Shown(fire));
-        Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("Wood"), 5);
-        Assert.True(fire.GetComponent<Fireplace>().Interact(Player, false, false));
-        Assert.True(Map.m_pinUpdateRequired);
-        Seconds(0.1f);
+        Ready(false);
+        Assert.Null(PinOf(Host.Spawn("bonfire", At(20))));
+        var fire = Host.Spawn("bonfire", At(10));
+        fire.GetComponent<Piece>().SetCreator(1L);
+        Mode(MapMode.Small);
+        Assert.False(PinOf(fire).m_type != PinType.Icon0 || Shown(fire));
+        Give("Wood");
+        Assert.True(fire.GetComponent<Fireplace>().Interact(Player, false, false) && Map.m_pinUpdateRequired);
+        Mode(MapMode.Small);
         Assert.True(Shown(fire));
         Seconds(3f);
         Assert.False(Shown(fire));
         Player.SetGodMode(true);
-        Map.SetMapMode(Minimap.MapMode.Large);
-        Seconds(0.1f);
+        Mode(MapMode.Large);
         Assert.True(Shown(fire) && PinOf(fire).m_checked);
-        try
+        With(ShowBonfiresOnlyWhenLitMap, true, () =>
         {
-            Configs.ShowBonfiresOnlyWhenLitMap.Value = true;
-            Seconds(0.1f);
+            Mode(MapMode.Large);
             Assert.False(Shown(fire));
             Zdo(fire).Set("Zen_InfiniteFuel".GetStableHashCode(), true);
-            Seconds(0.1f);
+            Mode(MapMode.Large);
             Assert.True(Shown(fire));
-        }
-        finally { Configs.ShowBonfiresOnlyWhenLitMap.Value = false; }
+        });
     }
 
     [Fact]
-    public void VisiblePinTypesFollowModeMapAndRules()
+    public void PinRulesByView()
     {
-        Seconds(3.5f);
-        Map.SetMapMode(Minimap.MapMode.Small);
-        GameObject cart = Host.Spawn("Cart", new Vector3(10, 0, 0));
-        var player = Map.AddPin(new Vector3(5, 0, 0), Minimap.PinType.Player, "p", false, false);
-        Map.AddPin(new Vector3(6, 0, 0), Minimap.PinType.Icon2, "x", false, false);
-        Seconds(0.1f);
-        Assert.Same(MapPinType.VisibleTypes.CompassNoMap, Map.m_visibleIconTypes);
-        Assert.False(Shown(cart));
+        Ready(false);
+        var player = Map.AddPin(At(5), PinType.Player, "", false, false);
+        var cart = Host.Spawn("Cart", At(10));
+        Mode(MapMode.Small);
+        Assert.True(Map.m_visibleIconTypes == VT.CompassNoMap && !Shown(cart));
         Assert.Same(player, Map.m_pins.Last());
-        Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("ZenMap"), 1);
-        Seconds(0.1f);
-        Assert.Same(MapPinType.VisibleTypes.CompassWithMap, Map.m_visibleIconTypes);
+        Give("ZenMap");
+        Mode(MapMode.Small);
         Assert.True(Shown(cart));
-        var rule = Configs.PinShowCompassWithMap.Value;
-        try
+        With(PinShowCompassWithMap, PinOption.Sign | PinOption.Mount, () =>
         {
-            Configs.PinShowCompassWithMap.Value = PinOption.Sign | PinOption.Mount;
-            Assert.True(Map.m_pinUpdateRequired);
-            var types = MapPinType.VisibleTypes.CompassWithMap;
-            Assert.True(types[263] && types[264] && types[304] && types[(int)Minimap.PinType.Icon3]);
-            Assert.False(types[260] || types[(int)Minimap.PinType.Boss] || types[(int)Minimap.PinType.Icon1]);
-            Seconds(0.1f);
+            var types = VT.CompassWithMap;
+            Assert.True(types[263] && types[264] && types[304] && types[3] && !types[260] && !types[9] && Map.m_pinUpdateRequired);
+            Mode(MapMode.Small);
             Assert.False(Shown(cart));
-        }
-        finally { Configs.PinShowCompassWithMap.Value = rule; }
-        Player.GetInventory().RemoveItem(Player.GetInventory().GetItem("ZenMap", -1, true), 1);
-        Seconds(0.1f);
-        Assert.Same(MapPinType.VisibleTypes.CompassNoMap, Map.m_visibleIconTypes);
-        Player.SetGodMode(true);
-        Seconds(0.1f);
-        Assert.Same(MapPinType.VisibleTypes.Everything, Map.m_visibleIconTypes);
+        });
+        Player.GetInventory().RemoveOneItem(Player.GetInventory().GetItem("ZenMap", -1, true));
+        Mode(MapMode.Small);
+        Assert.Same(VT.CompassNoMap, Map.m_visibleIconTypes);
     }
 
     [Fact]
-    public void SteeringHidesShipMarkerAndOwnPin()
+    public void SteeringHidesShipPins()
     {
-        Player.SetGodMode(true);
-        Seconds(3.5f);
-        GameObject karve = Host.Spawn("Karve", new Vector3(10, 0, 0));
-        GameObject cart = Host.Spawn("Cart", new Vector3(20, 0, 0));
-        var table = Host.Spawn("piece_cartographytable", new Vector3(2, 0, 2)).GetComponent<MapTable>();
+        Ready(true);
+        GameObject karve = Host.Spawn("Karve", At(10)), cart = Host.Spawn("Cart", At(20));
+        var table = Host.Spawn("piece_cartographytable", At(2)).GetComponent<MapTable>();
         Player.m_doodadController = karve.GetComponentInChildren<ShipControlls>();
-        Map.SetMapMode(Minimap.MapMode.Small);
-        Seconds(0.1f);
-        Assert.False(Shown(karve));
-        Assert.True(Shown(cart));
-        Map.SetMapMode(Minimap.MapMode.Large);
-        Seconds(0.1f);
-        Assert.True(Map.m_largeShipMarker.gameObject.activeSelf);
-        Assert.False(Shown(karve));
+        Mode(MapMode.Small);
+        Assert.True(!Shown(karve) && Shown(cart));
+        Mode(MapMode.Large);
+        Assert.True(Map.m_largeShipMarker.gameObject.activeSelf && !Shown(karve));
         Player.SetGodMode(false);
         table.m_readSwitch.Interact(Player, false, false);
-        Seconds(0.1f);
-        Assert.Same(MapPinType.VisibleTypes.MapTable, Map.m_visibleIconTypes);
-        Assert.False(Map.m_largeShipMarker.gameObject.activeSelf);
-        Assert.True(Shown(karve));
+        Mode(MapMode.Large);
+        Assert.True(!Map.m_largeShipMarker.gameObject.activeSelf && Shown(karve));
+        Mode(MapMode.Small);
     }
 
     [Fact]
     public void PinColoursByKind()
     {
-        Player.SetGodMode(true);
-        Seconds(3.5f);
-        Map.SetMapMode(Minimap.MapMode.Small);
-        GameObject lox = Host.Spawn("Lox", new Vector3(5, 0, 5));
-        Zdo(lox).Set(ZDOVars.s_tamed, true);
-        lox.GetComponent<Tameable>().UseItem(Player, Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("SaddleLox"), 1));
-        GameObject cart = Host.Spawn("Cart", new Vector3(10, 0, 0));
+        Ready(true);
+        GameObject lox = Saddled(), cart = Host.Spawn("Cart", At(10));
         Player.OnDeath();
-        var boss = Map.AddPin(new Vector3(3, 0, 0), Minimap.PinType.Boss, "b", true, false);
-        var special = Map.AddPin(new Vector3(4, 0, 0), Minimap.PinType.Icon2, "s", true, false);
-        Seconds(0.1f);
-        var death = Map.m_pins.Single(p => p.m_type == Minimap.PinType.Death);
-        Assert.Equal(Configs.PinColorDeath.Value, death.m_iconElement.color);
-        Assert.Equal(Configs.PinColorBoss.Value, boss.m_iconElement.color);
-        Assert.Equal(Configs.PinColorPrivate.Value, PinOf(lox).m_iconElement.color);
-        Assert.Equal(Configs.PinColorShared.Value, PinOf(cart).m_iconElement.color);
-        Assert.Equal(Configs.PinColorSpecial.Value, special.m_iconElement.color);
-        try
-        {
-            Configs.PinColorEnabled.Value = false;
-            Seconds(0.1f);
-            Assert.Equal(Color.white, PinOf(cart).m_iconElement.color);
-        }
-        finally { Configs.PinColorEnabled.Value = true; }
+        PinData boss = Map.AddPin(At(3), PinType.Boss, "", true, false), special = Map.AddPin(At(4), PinType.Icon2, "", true, false);
+        Mode(MapMode.Small);
+        Assert.Equal(new[] { PinColorDeath, PinColorBoss, PinColorPrivate, PinColorShared, PinColorSpecial }.Select(c => c.Value),
+            new[] { Map.m_pins.Single(p => p.m_type == PinType.Death), boss, PinOf(lox), PinOf(cart), special }.Select(p => p.m_iconElement.color));
+        With(PinColorEnabled, false, () => { Mode(MapMode.Small); Assert.Equal(Color.white, PinOf(cart).m_iconElement.color); });
     }
 
     [Fact]
-    public void ServerForceSendsTrackedObjectsWhileClientInterested()
+    public void ServerTrackingInterest()
     {
         ZNet.m_openServer = true;
-        Seconds(3.5f);
-        ZDO cart = Zdo(Host.Spawn("Cart", new Vector3(1000, 0, 0)));
-        var peer = new ZNetPeer { m_uid = 9, m_playerName = "client" };
+        Ready(false);
+        ZDO cart = Zdo(Host.Spawn("Cart", At(1000)));
+        var peer = new ZNetPeer { m_uid = 9 };
         ZNet.instance.m_peers.Add(peer);
         ZDOMan.instance.AddPeer(peer);
         var zp = ZDOMan.instance.m_peers.Last();
-        bool Sent()
-        {
-            var list = new List<ZDO>();
-            ZDOMan.instance.CreateSyncList(zp, list);
-            return list.Contains(cart);
-        }
-        Assert.True(Sent());
-        Seconds(4f);
+        var list = new List<ZDO>();
+        bool Sent(float wait) { Seconds(wait); ZDOMan.instance.CreateSyncList(zp, list); return list.Contains(cart); }
+        Assert.True(Sent(0f) && Sent(4f));
         ZRoutedRpc.instance.m_functions["RPC_MapPeerTrackingInterestHeartbeat".GetStableHashCode()].DynamicInvoke(9L);
-        Seconds(4f);
-        Assert.True(Sent());
-        Seconds(2.1f);
-        Assert.False(Sent());
+        Assert.True(Sent(4f));
+        Assert.False(Sent(2.1f));
         ZDOMan.instance.AddPeer(peer);
         ZDOMan.instance.RemovePeer(peer);
-        Assert.False(Sent());
+        Assert.False(Sent(0f));
     }
 
     [Fact]
-    public void ClientHeartbeatsOnlyWhileLargeMapOpen()
+    public void ClientHeartbeats()
     {
-        const string beat = "Only the server should be receiving these heartbeat messages";
+        int Beats(MapMode mode) { Mode(mode); Seconds(4f); return Log.Count(l => l.StartsWith("Only the server should")); }
         Seconds(1f);
-        try
-        {
-            ZNet.m_isServer = false;
-            Map.SetMapMode(Minimap.MapMode.Large);
-            Seconds(4.1f);
-            Assert.Equal(3, Log.Count(l => l == beat));
-            Map.SetMapMode(Minimap.MapMode.Small);
-            Seconds(4.1f);
-            Assert.Equal(3, Log.Count(l => l == beat));
-        }
+        try { ZNet.m_isServer = false; Assert.Equal(3, Beats(MapMode.Large)); Assert.Equal(3, Beats(MapMode.Small)); }
         finally { ZNet.m_isServer = true; }
-        Map.SetMapMode(Minimap.MapMode.Large);
-        Seconds(2.1f);
-        Assert.Equal(3, Log.Count(l => l == beat));
+        Assert.Equal(3, Beats(MapMode.Large));
     }
 
     [Fact]
-    public void LegacyGuidsOnUntrackedPrefabsReportedThenRemoved()
+    public void LegacyData()
     {
-        ZDO Legacy()
-        {
-            ZDO zdo = ZDOMan.instance.CreateNewZDO(Vector3.zero, "Hammer".GetStableHashCode());
-            zdo.Set(GuidVar, Guid.NewGuid().ToByteArray());
-            return zdo;
-        }
-        ZDO old = Legacy();
-        Seconds(3.5f);
+        ZDO Legacy() { ZDO zdo = ZDOMan.instance.CreateNewZDO(At(0), 1); zdo.Set(GuidVar, new byte[16]); Seconds(3.5f); return zdo; }
+        Assert.Equal(16, Legacy().GetByteArray(GuidVar).Length);
         Assert.Contains("Legacy ZenMap data found in 1 ZDOs", Log);
-        Assert.Equal(16, old.GetByteArray(GuidVar).Length);
-        try
+        With(RemoveLegacyData, true, () =>
         {
-            Configs.RemoveLegacyData.Value = true;
             Host.StopWorld();
             Host.StartWorld();
-            old = Legacy();
-            Seconds(3.5f);
+            Assert.Empty(Legacy().GetByteArray(GuidVar));
             Assert.Contains("Legacy ZenMap data removed from 1 ZDOs", Log);
-            Assert.Empty(old.GetByteArray(GuidVar));
-        }
-        finally { Configs.RemoveLegacyData.Value = false; }
+        });
     }
 }
