@@ -44,7 +44,6 @@ public class Humanoid : Character
     public override void Awake() { base.Awake(); m_inventory = new("Inventory", null, 8, 4); }
     public Inventory GetInventory() => m_inventory;
     public GameObject GetHoverObject() => m_hovering;
-    public override void Awake() { base.Awake(); m_inventory = new("Inventory", null, 8, 4); }
 
     public void UseItem(Inventory inventory, ItemDrop.ItemData item, bool fromInventoryGui)
     {

@@ -285,8 +285,8 @@ public class Minimap : MonoBehaviour
             SetMapMode(Game.m_noMap ? MapMode.None : MapMode.Small);
         UpdateExplore(dt, player);
         UpdateMap(player, dt, inputDelay <= 0f);
+        UpdatePins();
         UpdateDynamicPins(dt);
-        if (m_pinUpdateRequired) { m_pinUpdateRequired = false; UpdatePins(); }
         UpdateBiome(player);
     }
 
@@ -553,6 +553,7 @@ public class Minimap : MonoBehaviour
         RectTransform pinRoot = m_mode == MapMode.Large ? m_pinRootLarge : m_pinRootSmall;
         float pinSize = m_mode == MapMode.Large ? m_pinSizeLarge : m_pinSizeSmall;
         bool showNames = m_mode == MapMode.Large && m_largeZoom >= m_showNamesZoom;
+        m_pinUpdateRequired = false;
         Color sharedColor = new Color(0.7f, 0.7f, 0.7f, 0.8f);
         foreach (PinData pin in m_pins)
         {
