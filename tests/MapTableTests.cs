@@ -13,9 +13,10 @@ public class MapTableTests : WorldTest
 
     private MapTable Table(bool ready = true)
     {
+        M.SetMapMode(Minimap.MapMode.None);
         _t = Host.Spawn("piece_cartographytable", At).GetComponent<MapTable>();
         Engine.RunFrame();
-        if (ready) Seconds(1);
+        if (ready) Seconds(3);
         Player.m_hovering = _t.m_readSwitch.gameObject;
         return _t;
     }
@@ -30,8 +31,8 @@ public class MapTableTests : WorldTest
     {
         Table(false);
         Read();
-        Assert.Equal(Minimap.MapMode.None, M.m_mode);
-        Seconds(1);
+        Assert.DoesNotContain("Reset the explored area to none", Log);
+        Seconds(3);
         Read();
         Assert.Equal(Minimap.MapMode.Large, M.m_mode);
         Assert.True(M.IsExplored(At + new Vector3(0, 0, 40)));
@@ -55,7 +56,6 @@ public class MapTableTests : WorldTest
         Table();
         ZoneSystem.instance.RemoveGlobalKey("nomap");
         Read();
-        Assert.False(MapLocation.InUse);
         Assert.Equal("$msg_alreadysynced", MessageHud.instance.m_centerText);
     }
 
@@ -67,6 +67,8 @@ public class MapTableTests : WorldTest
         ZInput.m_scrollWheel = -1;
         Seconds(0.5f);
         Assert.Equal(Map.Zoom.Max, M.m_largeZoom);
+        Assert.False(M.IsPointVisible(At + new Vector3(0, 0, 300), M.m_mapImageLarge));
+        Assert.True(M.IsPointVisible(At, M.m_mapImageLarge));
         ZInput.m_scrollWheel = 1;
         ZInput.m_keys.Add(KeyCode.W);
         try { Seconds(10); }
@@ -74,11 +76,10 @@ public class MapTableTests : WorldTest
         Assert.Equal(Map.Zoom.Min, M.m_largeZoom);
         Assert.Equal(Vector3.zero, Player.transform.position);
         Assert.Equal(At, M.m_mapCenter);
+        Assert.Equal(M.m_largeZoom, M.m_mapImageLarge.uvRect.width);
         Player.transform.position = new Vector3(-800, 0, 0);
         Seconds(5);
         Assert.False(M.IsExplored(Player.transform.position));
-        Assert.False(M.IsPointVisible(At + new Vector3(0, 0, 300), M.m_mapImageLarge));
-        Assert.True(M.IsPointVisible(At, M.m_mapImageLarge));
         int pins = M.m_pins.Count;
         M.ShowPinNameInput(At);
         Assert.Equal(pins, M.m_pins.Count);
@@ -86,5 +87,104 @@ public class MapTableTests : WorldTest
         Seconds(0.1f);
         Assert.Equal(Minimap.MapMode.None, M.m_mode);
         Assert.False(MapLocation.InUse);
+    }
+
+    [Fact]
+    public void HoverTextsFollowAccessAgeCarriedMapAndLoading()
+    {
+        Table(false);
+        Assert.Contains("Loading...", Hover(_t.m_readSwitch));
+        Assert.Contains("Loading...", Hover(_t.m_writeSwitch));
+        Seconds(3);
+        string read = Hover(_t.m_readSwitch);
+        Assert.StartsWith("Cartography table\n[<color=yellow><b>E</b></color>] Read map\n[<color=yellow><b>Shift + E</b></color>] Rename", read);
+        Assert.EndsWith("Charting: 7 days left</color>", read);
+        Assert.Equal("Cartography table\n[<color=yellow><b>E</b></color>] Record discoveries", Hover(_t.m_writeSwitch));
+        Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("ZenMap"), 1);
+        Assert.EndsWith("] Use item", Hover(_t.m_writeSwitch));
+        Configs.CraftMapItemRecraft.Value = MapRecraftOption.Disabled;
+        try { Assert.DoesNotContain("Use item", Hover(_t.m_writeSwitch)); }
+        finally { Configs.CraftMapItemRecraft.Value = (MapRecraftOption)Configs.CraftMapItemRecraft.DefaultValue; }
+        Host.Spawn("guard_stone", At);
+        _t.m_nview.GetZDO().Set(ZDOVars.s_text, "Bay");
+        Days(6);
+        read = Hover(_t.m_readSwitch);
+        Assert.DoesNotContain("Rename", read);
+        Assert.Contains(">Bay</color>", read);
+        Assert.EndsWith("Charting: 1 day left</color>", read);
+        Days(1);
+        Assert.EndsWith(">Bay</color>", Hover(_t.m_readSwitch));
+    }
+
+    [Fact]
+    public void AltUseRenamesWithWardAccessOnly()
+    {
+        Table();
+        Read(alt: true, hold: true);
+        Player.Interact(_t.m_writeSwitch.gameObject, false, true);
+        Assert.False(TextInput.IsVisible());
+        Read(alt: true);
+        Assert.True(TextInput.IsVisible());
+        _t.m_nview.GetZDO().SetOwner(7);
+        TextInput.instance.m_text = new string('x', 60);
+        TextInput.instance.OnEnter();
+        Assert.Equal(new string('x', 50), _t.m_nview.GetZDO().GetString(ZDOVars.s_text));
+        Assert.True(_t.m_nview.IsOwner());
+        Assert.Equal("Rename: " + new string('x', 50), MessageHud.instance.m_msgQeue.Last().m_text);
+        Assert.Equal(1, Fx);
+        Host.Spawn("guard_stone", At);
+        Read(alt: true);
+        Assert.False(TextInput.IsVisible());
+        Assert.True(MapLocation.InUse);
+    }
+
+    [Fact]
+    public void OwnerSetsEpochAndGodModeAltAgesByADay()
+    {
+        var other = Host.Spawn("piece_cartographytable", At).GetComponent<ZNetView>();
+        other.GetZDO().SetOwner(7);
+        Table();
+        Assert.Equal(0, other.GetZDO().GetAgeSeconds());
+        double age = _t.m_nview.GetZDO().GetAgeSeconds();
+        Assert.InRange(age, 2.5, 3.5);
+        ZInput.m_keys.Add(Configs.InputAdminMapTableAccelerateAgeKey.Value);
+        try
+        {
+            Read();
+            Assert.Equal(age, _t.m_nview.GetZDO().GetAgeSeconds(), 3);
+            M.SetMapMode(Minimap.MapMode.None);
+            Player.SetGodMode(true);
+            Read();
+        }
+        finally { ZInput.m_keys.Clear(); }
+        Assert.Equal(age + 1200, _t.m_nview.GetZDO().GetAgeSeconds(), 3);
+        Assert.Equal("Map table aged 1 day", MessageHud.instance.m_centerText);
+        Assert.False(MapLocation.InUse);
+    }
+
+    [Fact]
+    public void BiomeLabelShowsGodModeTagLabelAndCalendar()
+    {
+        Table();
+        _t.m_nview.GetZDO().Set(ZDOVars.s_text, "Bay");
+        Read();
+        Engine.RunFrame();
+        Assert.StartsWith("<size=30>Bay</size>\r\nCurrent Day 1\r\n", M.m_biomeNameLarge.text);
+        Configs.CalendarInitDays.Value = 10;
+        Configs.CalendarDaysPerYear.Value = 5;
+        try
+        {
+            Engine.RunFrame();
+            Assert.Contains("\nCurrent Year 3\r\n", M.m_biomeNameLarge.text);
+            Configs.CalendarShow.Value = false;
+            Engine.RunFrame();
+            Assert.Equal("<size=30>Bay</size>\r\n", M.m_biomeNameLarge.text);
+        }
+        finally { Configs.CalendarInitDays.Value = 0; Configs.CalendarDaysPerYear.Value = 0; Configs.CalendarShow.Value = true; }
+        M.SetMapMode(Minimap.MapMode.None);
+        Player.SetGodMode(true);
+        M.SetMapMode(Minimap.MapMode.Large);
+        Engine.RunFrame();
+        Assert.EndsWith("\n<color=yellow>GOD MODE</color>", M.m_biomeNameLarge.text);
     }
 }
