@@ -26,14 +26,6 @@ public class MapViewTests : WorldTest
         finally { ZInput.m_keys.Remove(key); Seconds(0.1f); }
     }
 
-    static void With<T>(BepInEx.Configuration.ConfigEntry<T> entry, T value, Action act)
-    {
-        T old = entry.Value;
-        entry.Value = value;
-        try { act(); }
-        finally { entry.Value = old; }
-    }
-
     [Fact]
     public void HiddenBiomesBuiltOverFramesAdminKeyShowsThem()
     {

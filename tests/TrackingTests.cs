@@ -22,12 +22,6 @@ public class TrackingTests : WorldTest
     ItemDrop.ItemData Give(string item) => Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), 5);
     void Ready(bool god) { Player.SetGodMode(god); Seconds(3.5f); }
 
-    static void With<T>(BepInEx.Configuration.ConfigEntry<T> entry, T value, Action act)
-    {
-        T old = entry.Value;
-        try { entry.Value = value; act(); } finally { entry.Value = old; }
-    }
-
     GameObject Saddled()
     {
         var lox = Host.Spawn("Lox", At(5));

@@ -36,4 +36,11 @@ public abstract class WorldTest : IDisposable, ILogListener
     void ILogListener.LogEvent(object sender, LogEventArgs eventArgs) => Log.Add(eventArgs.Data.ToString());
 
     protected static void Seconds(float seconds) => Engine.RunSeconds(seconds);
+
+    /// Runs act with a config value set, and puts the value back after.
+    protected static void With<T>(BepInEx.Configuration.ConfigEntry<T> entry, T value, Action act)
+    {
+        T old = entry.Value;
+        try { entry.Value = value; act(); } finally { entry.Value = old; }
+    }
 }
