@@ -69,6 +69,7 @@ namespace ZenMap
             MapLocationPins.Shutdown();
             MapClouds.Shutdown();
             MapUI.Shutdown();
+            MapLocation.Close();
         }
 
         /// <summary>

@@ -157,7 +157,7 @@ public class RulesTests : WorldTest
         while (!Map.IsMapReady) Engine.RunFrame();
         Material mat = Minimap.instance.m_mapLargeShader;
         int Clouds() { Engine.RunFrame(); return mat.GetTexture(Shader.PropertyToID("_CloudTex")).width; }
-        var table = Host.Spawn("piece_cartographytable", Vector3.zero).GetComponent<MapTable>();
+        var table = Host.Spawn("piece_cartographytable", new Vector3(100f, 0f, 0f)).GetComponent<MapTable>();
         Engine.RunFrame();
         Player.Interact(table.m_readSwitch.gameObject, false, false);
         Equal(1, Clouds());
@@ -169,5 +169,10 @@ public class RulesTests : WorldTest
         Host.StopWorld();
         Equal(64, Clouds());
         False(ZRoutedRpc.instance.m_functions.ContainsKey("RPC_MapPeerTrackingInterestHeartbeat".GetStableHashCode()));
+        Player player = Host.StartWorld();
+        Engine.RunFrame();
+        False(MapLocation.InUse);
+        Equal(0f, Minimap.instance.m_showNamesZoom);
+        Equal(player.transform.position, Minimap.instance.m_mapCenter);
     }
 }
