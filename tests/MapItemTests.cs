@@ -55,6 +55,10 @@ public class MapItemTests : WorldTest
             Assert.Equal("Resin:2piece_artisanstation3", Res());
             Configs.CraftMapItemEnabled.Value = false;
             Assert.Equal("piece_artisanstation3", Res());
+            Host.StopWorld(); // a setting changed at the main menu holds in the next world
+            Configs.CraftMapItemEnabled.Value = true;
+            Host.StartWorld();
+            Assert.Equal("Resin:2piece_artisanstation3", Res());
         }
         finally
         {

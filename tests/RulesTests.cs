@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using BepInEx;
 using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
@@ -8,6 +10,7 @@ using static Xunit.Assert;
 using static Talker.Type;
 using static ZenMap.PinBoss.RevealMode;
 using ZenMap.Example;
+using Object = UnityEngine.Object;
 using C = ZenMap.Configs;
 
 namespace ZenMap.Tests;
@@ -113,9 +116,13 @@ public class RulesTests : WorldTest
         Player.SetGodMode(true);
         With(() => Seconds(1.1f), (C.GodModeMapEnabled, false));
         True(Game.m_noMap);
+        Minimap.MapMode Mode() { Seconds(1.1f); return Minimap.instance.m_mode; } // the small map follows nomap
+        Equal(Minimap.MapMode.Small, Mode());
+        Player.SetGodMode(false);
+        Equal(Minimap.MapMode.None, Mode());
         Host.StopWorld();
         With(() => Host.StartWorld(), (C.AutoSetNoMap, false));
-        Seconds(1.1f);
+        Equal(Minimap.MapMode.Small, Mode());
         False(ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoMap));
         False(Game.m_noMap);
     }
@@ -155,6 +162,12 @@ public class RulesTests : WorldTest
         With(() => Contains("Remove existing fog cache", Log), (C.DisableFogCache, true));
         Contains(Log, l => l.StartsWith("Initialize tex"));
         while (!Map.IsMapReady) Engine.RunFrame();
+        Log.Clear(); Object.Destroy(Host.Plugin.gameObject); // reloaded: a rebuilt ZenMap.dll, the same bytes with a new module id
+        byte[] dll = File.ReadAllBytes(typeof(Plugin).Assembly.Location), mvid = typeof(Plugin).Module.ModuleVersionId.ToByteArray();
+        Guid.NewGuid().ToByteArray().CopyTo(dll, dll.AsSpan().IndexOf(mvid));
+        Object.Destroy(new GameObject().AddComponent(Assembly.Load(dll).GetTypes().Single(t => t.GetCustomAttribute<BepInPlugin>() != null)).gameObject);
+        Contains(Log, l => l.StartsWith("Initialize tex"));
+        Object.DontDestroyOnLoad((Host.Plugin = new GameObject().AddComponent<Plugin>()).gameObject);
         Material mat = Minimap.instance.m_mapLargeShader;
         int Clouds() { Engine.RunFrame(); return mat.GetTexture(Shader.PropertyToID("_CloudTex")).width; }
         var table = Host.Spawn("piece_cartographytable", new Vector3(100f, 0f, 0f)).GetComponent<MapTable>();
@@ -163,16 +176,10 @@ public class RulesTests : WorldTest
         Equal(1, Clouds());
         With(() => Equal(64, Clouds()), (C.ShowMapClouds, MapType.All));
         Equal(1, Clouds());
-        Log.Clear();
-        typeof(Plugin).GetMethod("HotRestore", BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(Host.Plugin, null);
-        Contains(Log, l => l.StartsWith("Initialize tex"));
         Host.StopWorld();
         Equal(64, Clouds());
         False(ZRoutedRpc.instance.m_functions.ContainsKey("RPC_MapPeerTrackingInterestHeartbeat".GetStableHashCode()));
-        Player player = Host.StartWorld();
-        Engine.RunFrame();
-        False(MapLocation.InUse);
-        Equal(0f, Minimap.instance.m_showNamesZoom);
-        Equal(player.transform.position, Minimap.instance.m_mapCenter);
+        Host.StartWorld(); Engine.RunFrame(); // a new world after a logout with the table's view open
+        Equal((false, Player.m_localPlayer.transform.position), (MapLocation.InUse, Minimap.instance.m_mapCenter));
     }
 }

@@ -89,6 +89,7 @@ public class TrackingTests : WorldTest
     [Fact]
     public void BonfireShownWhenLit()
     {
+        ZoneSystem.instance.RemoveGlobalKey("nomap"); // the small map shows only without nomap
         Ready(false);
         Assert.Null(PinOf(Host.Spawn("bonfire", At(20))));
         var fire = Host.Spawn("bonfire", At(10));
@@ -117,6 +118,7 @@ public class TrackingTests : WorldTest
     [Fact]
     public void PinRulesByView()
     {
+        ZoneSystem.instance.RemoveGlobalKey("nomap"); // the small map shows only without nomap
         Ready(false);
         var player = Map.AddPin(At(5), PinType.Player, "", false, false);
         var cart = Host.Spawn("Cart", At(10));

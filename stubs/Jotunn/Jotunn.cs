@@ -177,6 +177,8 @@ namespace Jotunn.Managers
         public static PrefabManager Instance => _instance ??= new PrefabManager();
         public static event Action OnVanillaPrefabsAvailable;
         private readonly GameObject _container;
+        // The game's prefabs stay loaded between worlds, so they are kept from when they were first seen.
+        private readonly Dictionary<string, GameObject> _vanillaPrefabs = new();
 
         private PrefabManager()
         {
@@ -190,12 +192,15 @@ namespace Jotunn.Managers
 
         internal static void InvokeVanillaPrefabsAvailable()
         {
+            foreach (GameObject prefab in ZNetScene.instance ? ZNetScene.instance.m_prefabs.Concat(ObjectDB.instance.m_items) : ObjectDB.instance.m_items)
+                Instance._vanillaPrefabs[prefab.name] = prefab;
             Logger.LogInfo("Vanilla prefabs available");
             OnVanillaPrefabsAvailable?.Invoke();
         }
 
         public GameObject GetPrefab(string name) =>
-            (ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(name) : null) ?? (ZNetScene.instance ? ZNetScene.instance.GetPrefab(name) : null);
+            (ObjectDB.instance ? ObjectDB.instance.GetItemPrefab(name) : null) ?? (ZNetScene.instance ? ZNetScene.instance.GetPrefab(name) : null) ??
+            _vanillaPrefabs.GetValueOrDefault(name);
 
         public CraftingStation GetCraftingStation(string name)
         {

@@ -279,10 +279,14 @@ public class Minimap : MonoBehaviour
         if (!player || Game.instance == null) return;
         float dt = Time.deltaTime;
         if (inputDelay > 0f) inputDelay -= dt;
+        // Unless the large map is open, the map mode follows nomap.
+        MapMode closed = Game.m_noMap ? MapMode.None : MapMode.Small;
         if (!Game.m_noMap && (ZInput.GetButtonDown("Map") || ZInput.GetButtonDown("JoyMap")))
             SetMapMode(m_mode == MapMode.Large ? MapMode.Small : MapMode.Large);
         else if (m_mode == MapMode.Large && (ZInput.GetKeyDown(KeyCode.Escape) || ZInput.GetButtonDown("Map")))
-            SetMapMode(Game.m_noMap ? MapMode.None : MapMode.Small);
+            SetMapMode(closed);
+        else if (m_mode != MapMode.Large && m_mode != closed)
+            SetMapMode(closed);
         UpdateExplore(dt, player);
         UpdateMap(player, dt, inputDelay <= 0f);
         UpdatePins();

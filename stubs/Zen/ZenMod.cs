@@ -57,6 +57,7 @@ namespace Zen.Lib
         public bool RunOnServer { get; protected set; }
         protected event Func<Action> RegisterCraftingItems;
         private readonly List<Action> _craftingActions = new();
+        private Harmony _harmony;
 
         protected abstract void Setup();
         protected virtual void TitleScene(bool isFirstBoot) { }
@@ -73,9 +74,9 @@ namespace Zen.Lib
             Lib.Config.Config.Bind(typeof(T).Assembly, Config);
             LoadTranslations();
             Setup();
-            var harmony = new Harmony(Info.GUID);
-            harmony.PatchAll(typeof(T).Assembly);
-            Log.Info($"Patched {harmony.GetPatchedMethods().Count()} game methods, every patch class applied");
+            _harmony = new Harmony(Info.GUID);
+            _harmony.PatchAll(typeof(T).Assembly);
+            Log.Info($"Patched {_harmony.GetPatchedMethods().Count()} game methods, every patch class applied");
             ZenLifecycle.Init();
             PrefabManager.OnVanillaPrefabsAvailable += RegisterItems;
             PrefabManager.Init();
@@ -84,6 +85,13 @@ namespace Zen.Lib
             if (ObjectDB.instance) RegisterItems();
             if (ZenLifecycle.IsWorldRunning) HotRestore();
             else TitleScene(true);
+        }
+
+        /// A destroyed plug-in (as a reload tool does before loading a fresh copy) leaves no patches and no place in the life cycle.
+        protected void OnDestroy()
+        {
+            _harmony?.UnpatchAll(_harmony.Id);
+            ZenLifecycle.Mods.Remove(this);
         }
 
         /// The plug-in's English strings ship as an embedded Translations.English.json.
