@@ -92,6 +92,8 @@ internal static class MapHideBiomes
     /// </summary>
     private static void InitMapTextures(Minimap map)
     {
+        // The live textures may hold the hidden set; the real biomes go back before a new copy.
+        _biomesVisible?.Apply(map);
         _biomesVisible = null;
         _biomesHidden = null;
         IsMapReady = true;

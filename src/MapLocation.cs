@@ -196,7 +196,7 @@ internal class MapLocation
         );
 
     private Int32 GetCalendarYear(Double defaultSeconds = -1.0) =>
-        GetCalendarDays(defaultSeconds) / (Configs.CalendarDaysPerYear.Value is 0 ? 1 : Configs.CalendarDaysPerYear.Value) + 1;
+        GetCalendarDays(defaultSeconds) is var days and not 0 ? days / (Configs.CalendarDaysPerYear.Value is 0 ? 1 : Configs.CalendarDaysPerYear.Value) + 1 : 0;
 
     private Int32 GetCalendarDays(Double defaultSeconds = -1.0)
     {
@@ -214,7 +214,7 @@ internal class MapLocation
         if (Configs.CalendarDaysPerYear.Value > 0)
         {
             var year = GetCalendarYear(defaultSeconds);
-            // Year is always at least 1 here, so this branch never returns null.
+            // Year is 0 only when there is no date.
             return year != 0 ? "$msg_calendar".Localize(year.ToString("N0", CultureInfo.CurrentCulture)) : null;
         }
 

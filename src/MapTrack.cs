@@ -758,9 +758,8 @@ internal static class MapTrack
     private static bool RemoveIndexAndPin(ZDOID zid, out ZDO removedZDO)
     {
         removedZDO = ZDOMan.instance.GetZDO(zid);
-        // GetGuid accepts a null ZDO and returns Empty, so a destroyed object still goes through
-        // the pin lookup below.
-        Guid guid = removedZDO.GetGuid();
+        // An object that is not loaded here has no ZDO, so its Guid is taken from the index.
+        Guid guid = removedZDO != null ? removedZDO.GetGuid() : GuidIndexZDOID.FirstOrDefault(kv => kv.Value == zid).Key;
 
         if (guid != Guid.Empty)
         {

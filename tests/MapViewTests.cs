@@ -48,6 +48,9 @@ public class MapViewTests : WorldTest
             Assert.StartsWith("Meadows", Map.m_biomeNameLarge.text);
         });
         Assert.Equal(land, Pixel());
+        Map.LoadMapData(); // the map data loads again in the same session
+        Seconds(3f);
+        Hold(KeyCode.Space, () => Assert.Equal(Map.m_forestColor, Pixel()));
     }
 
     [Fact]
