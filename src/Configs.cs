@@ -481,7 +481,7 @@ namespace ZenMap {
                 // written each time.
                 if(MapTrack.Pin.Mounts.Contains(prefabHash)) {
                     // special case mounts share the same pin type
-                    visiblePinTypes[263] = value;
+                    visiblePinTypes[(int)MapTrack.MountPinType] = value;
                     continue;
                 }
                 

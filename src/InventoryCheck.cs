@@ -20,7 +20,7 @@ internal static class InventoryCheck
     internal static void Init()
     {
         // Scans the whole inventory at spawn so HaveMap is right before any weight update happens.
-        HaveMap = Player.m_localPlayer.GetInventory().ContainsItemByPrefab("ZenMap");
+        HaveMap = Player.m_localPlayer.GetInventory().ContainsItemByPrefab(MapItem.PrefabName);
         _isFound = false;
     }
 
@@ -74,7 +74,7 @@ internal static class InventoryCheck
 
         // Each item overwrites HaveMap until a map is found, so the final value reflects whether
         // any item was a map.
-        HaveMap = item.GetPrefabName() == "ZenMap";
+        HaveMap = item.GetPrefabName() == MapItem.PrefabName;
 
         if (!HaveMap)
         {

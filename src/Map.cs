@@ -407,7 +407,7 @@ namespace ZenMap
                 __result += UI.PromptInteract + " $piece_writemap";
                 // The use-item prompt appears only if the player carries a map item and recrafting
                 // is allowed.
-                if (Player.m_localPlayer.GetInventory().ContainsItemByPrefab("ZenMap") &&
+                if (Player.m_localPlayer.GetInventory().ContainsItemByPrefab(MapItem.PrefabName) &&
                     Configs.CraftMapItemRecraft.Value != MapRecraftOption.Disabled)
                 {
                     __result += "\n" + UI.PromptUseItem + " $piece_useitem";
@@ -518,7 +518,7 @@ namespace ZenMap
             {
                 // With no item given, parchment is taken from the inventory. Here item stays
                 // non-null when IsMapParchment accepts it.
-                item ??= user.GetInventory().GetItem("ZenMapParchment", -1, true);
+                item ??= user.GetInventory().GetItem(MapParchment.PrefabName, -1, true);
                 if (!item.IsMapParchment())
                 {
                     user.Message(MessageHud.MessageType.Center, "$msg_donthaveany $map_item_parchment");
@@ -545,7 +545,7 @@ namespace ZenMap
 
         private static void CreateMapItem(this MapTable mapTable, Humanoid user, ItemDrop.ItemData item, MapLocation mapLocation)
         {
-            var reward = ObjectDB.instance.GetItemPrefab("ZenMap");
+            var reward = ObjectDB.instance.GetItemPrefab(MapItem.PrefabName);
             // The new map is added first; the source item is removed only if there was room, so a
             // full inventory consumes nothing.
             if (user.GetInventory().TryAddItem(reward, 1, out var newMap))
@@ -749,7 +749,7 @@ namespace ZenMap
         
         private static bool RefundPin(this Sign sign)
         {
-            ItemDrop.ItemData item = ObjectDB.instance.GetItemPrefab("ZenMapPin").GetComponent<ItemDrop>().m_itemData;
+            ItemDrop.ItemData item = ObjectDB.instance.GetItemPrefab(MapPin.PrefabName).GetComponent<ItemDrop>().m_itemData;
             var player = Player.m_localPlayer;
             // The pin is removed only when the refund fits in the inventory. Otherwise the pin
             // stays and the player is told there is no room.
@@ -771,11 +771,11 @@ namespace ZenMap
             var result = string.Empty;
             if (!sign.HasPin())
             {
-                if (inventory.ContainsItemByPrefab("ZenMapPin"))
+                if (inventory.ContainsItemByPrefab(MapPin.PrefabName))
                     result = "$hud_addpin";
             }
             else if (inventory.ContainsItemByPrefab("Hammer") ||
-                     inventory.ContainsItemByPrefab("ZenMapPin"))
+                     inventory.ContainsItemByPrefab(MapPin.PrefabName))
             {
                 result = "$hud_removepin";
             }

@@ -13,9 +13,9 @@ namespace ZenMap;
 [HarmonyPatch]
 internal static class MapPinIcon
 {
-    private const Minimap.PinType Ship = (Minimap.PinType)258;
-    private const Minimap.PinType Vehicle = (Minimap.PinType)260;
-    private const Minimap.PinType Mount = (Minimap.PinType)263;
+    internal const Minimap.PinType Ship = (Minimap.PinType)258;
+    internal const Minimap.PinType Vehicle = (Minimap.PinType)260;
+    internal const Minimap.PinType Mount = (Minimap.PinType)263;
     internal const int FirstSignIcon = 264;
 
     private static readonly string[] SignIcons =

@@ -98,7 +98,7 @@ namespace ZenMap
 
     private static ItemDrop.ItemData CreateMapPinsIconData()
     {
-      ItemDrop.ItemData item = ZNetScene.instance.GetPrefab("ZenMapPin").GetComponent<ItemDrop>().m_itemData.Clone();
+      ItemDrop.ItemData item = ZNetScene.instance.GetPrefab(MapPin.PrefabName).GetComponent<ItemDrop>().m_itemData.Clone();
       // m_variants equals the icon count, so every selectable index is in range.
       item.m_shared = new ItemDrop.ItemData.SharedData (){m_icons = PinnableTypes.Select(Minimap.instance.GetSprite).ToArray(), m_variants = PinnableTypes.Length};
       return item;

@@ -69,7 +69,7 @@ internal static class MapTrack
     /// <summary>
     /// Pin type value taken outside the game's own enum members; it is used only for mount pins.
     /// </summary>
-    internal const Minimap.PinType MountPinType = (Minimap.PinType)263;
+    internal const Minimap.PinType MountPinType = MapPinIcon.Mount;
 
     private static readonly HashSet<Minimap.PinData> VisiblePins = new();
     /// <summary>

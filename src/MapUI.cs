@@ -88,8 +88,8 @@ namespace ZenMap
       ("Sign", Minimap.PinType.Icon3, PinOption.Sign), 
       ("Town", Minimap.PinType.Icon1, PinOption.MapTable), 
       ("Bonfire", Minimap.PinType.Icon0, PinOption.Bonfire), 
-      ("Vehicle", (Minimap.PinType) 260, PinOption.Cart | PinOption.WarMachine), 
-      ("Ship", (Minimap.PinType) 258, PinOption.LargeShip | PinOption.SmallBoat), 
+      ("Vehicle", MapPinIcon.Vehicle, PinOption.Cart | PinOption.WarMachine), 
+      ("Ship", MapPinIcon.Ship, PinOption.LargeShip | PinOption.SmallBoat), 
       ("Portal", Minimap.PinType.Icon4, PinOption.Portal),
       ("TombStone", Minimap.PinType.Death, PinOption.Tombstone), 
       ("BossAlter", Minimap.PinType.Boss, PinOption.None)
