@@ -598,7 +598,7 @@ internal static class MapTrack
         if (pin.m_type != MountPinType
             && Pin.Mounts.Contains(pin.GetPrefabHash()))
         {
-            Zen.Logging<Plugin>.Message("Restoring mount pin type for " + pin.GetLabel());
+            Logging.Message("Restoring mount pin type for " + pin.GetLabel());
             pin.m_type = MountPinType;
             pin.m_icon = Minimap.instance.GetSprite(pin.m_type);
         }
@@ -1117,7 +1117,7 @@ internal static class MapTrack
             {
                 if (IsCleanMode)
                 {
-                    Zen.Logging<Plugin>.Message("No legacy data found");
+                    Logging.Message("No legacy data found");
                     return;
                 }
 
@@ -1128,16 +1128,16 @@ internal static class MapTrack
             if (!IsCleanMode)
             {
                 DumpResults("Old data found");
-                Zen.Logging<Plugin>.Message($"Legacy ZenMap data found in {Results.Sum(kvp => kvp.Value)} ZDOs");
-                Zen.Logging<Plugin>.Message("This is not harming anything, but it is ZDO bloat");
-                Zen.Logging<Plugin>.Message("To remove legacy data enable the debug config option and then restart.");
-                Zen.Logging<Plugin>.Message("Make a backup of your world first!");
+                Logging.Message($"Legacy ZenMap data found in {Results.Sum(kvp => kvp.Value)} ZDOs");
+                Logging.Message("This is not harming anything, but it is ZDO bloat");
+                Logging.Message("To remove legacy data enable the debug config option and then restart.");
+                Logging.Message("Make a backup of your world first!");
                 return;
             }
 
             DumpResults("Old data removed");
-            Zen.Logging<Plugin>.Message($"Legacy ZenMap data removed from {Results.Sum(kvp => kvp.Value)} ZDOs");
-            Zen.Logging<Plugin>.Message("Process complete. Turn off the debug config option and then restart.");
+            Logging.Message($"Legacy ZenMap data removed from {Results.Sum(kvp => kvp.Value)} ZDOs");
+            Logging.Message("Process complete. Turn off the debug config option and then restart.");
         }
 
         private static void DumpResults(string prefix)
@@ -1150,7 +1150,7 @@ internal static class MapTrack
                 }
                 else
                 {
-                    Zen.Logging<Plugin>.Message(line);
+                    Logging.Message(line);
                 }
             }
         }
