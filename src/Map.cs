@@ -354,7 +354,7 @@ namespace ZenMap
             
             if (!IsMapReady)
             {
-                __result = (__instance.PromptLoading()).Localize();
+                __result = __instance.PromptLoading().Localize();
                 return;
             }
 
@@ -397,7 +397,7 @@ namespace ZenMap
             
             if (!IsMapReady)
             {
-                __result = (__instance.PromptLoading()).Localize();
+                __result = __instance.PromptLoading().Localize();
                 return;
             }
 

@@ -115,9 +115,8 @@ internal class MapLocation
         )
             try
             {
-                var label2 = label;
-                var cm = new MapLocation(
-                    label2,
+                var location = new MapLocation(
+                    label,
                     JsonUtility.FromJson<Vector3>(position),
                     ParseFloatSafely(radius),
                     Int32.Parse(seed, CultureInfo.InvariantCulture)
@@ -125,11 +124,11 @@ internal class MapLocation
                 {
                     _pinsBase64 = data.TryGetValue("ZenMap_pins", out var pins) ? pins : null,
                 };
-                cm._pins = MapLocationPins.DeserializePins(cm._pinsBase64);
-                cm._timestamp = data.TryGetValue("ZenMap_timestamp", out var timestamp)
+                location._pins = MapLocationPins.DeserializePins(location._pinsBase64);
+                location._timestamp = data.TryGetValue("ZenMap_timestamp", out var timestamp)
                     ? BitConverter.Int64BitsToDouble(Int64.Parse(timestamp, CultureInfo.InvariantCulture))
                     : 0.0;
-                return cm;
+                return location;
             }
             catch (Exception e) when (e is FormatException or OverflowException or ArgumentException)
             {

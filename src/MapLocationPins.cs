@@ -134,8 +134,7 @@ namespace ZenMap
         // A shared pin whose object has no ZDO is dropped. Its position comes only from the ZDO.
         if (!MapTrack.TryGetZDO(pinInfo.Guid, out ZDO zdo))
           continue;
-        Minimap.PinData pd = CreateTempPin(zdo, pinInfo);
-        ValidPins.Add(pd);
+        ValidPins.Add(CreateTempPin(zdo, pinInfo));
       }
 
       return ValidPins;

@@ -76,9 +76,9 @@ internal static class MapTrack
     /// The timeout is three heartbeat intervals, so the server keeps interest through two lost
     /// heartbeats before dropping the client.
     /// </summary>
-    private const double GlobalTrackingInterestTimeout = 6.0f; // seconds - ensure server retains client interest throughout connection
-    private const double GlobalTrackingInterestHeartbeatInterval = 2.0f; // seconds
-    private const double GlobalTrackingInterestNone = 0.0f;
+    private const double GlobalTrackingInterestTimeout = 6.0; // seconds - ensure server retains client interest throughout connection
+    private const double GlobalTrackingInterestHeartbeatInterval = 2.0; // seconds
+    private const double GlobalTrackingInterestNone = 0.0;
 
     private static bool _clientWantsGlobalTracking;
     private static double _clientNextTrackingInterestHeartbeat;
@@ -203,9 +203,7 @@ internal static class MapTrack
             var configToRead = minimap.m_mode == Minimap.MapMode.Large
                 ? Configs.ShowBonfiresOnlyWhenLitMap
                 : Configs.ShowBonfiresOnlyWhenLitCompass;
-            bool lightCheck = configToRead.Value == false || isLit;
-
-            return lightCheck;
+            return configToRead.Value == false || isLit;
         }
 
         RectTransform PinUIElementIntercept(Minimap.PinData pin)
@@ -697,8 +695,7 @@ internal static class MapTrack
         }
 
         // Parse the Guid from the substring after the delimiter
-        guid = Guid.ParseExact(pin.m_name.Substring
-        (delimiterIndex + DataDelimiter.Length, DataSize), "N");
+        guid = Guid.ParseExact(pin.m_name.Substring(delimiterIndex + DataDelimiter.Length, DataSize), "N");
         Logging.Info($"Caching Pin: {guid}");
         // Add throws on a duplicate key, which cannot happen here because the cache was checked
         // first; entries must be dropped through RemoveFromCache when a pin goes away or the pin

@@ -117,10 +117,7 @@ namespace ZenMap
         Image icon = obj.GetComponent<Image>();
         icon.sprite = Minimap.instance.GetSprite(type);
         if (type.IsTrackedPin())
-        {
-          Color c = Color.white * .8f;
-          icon.color = c;
-        }
+          icon.color = Color.white * .8f;
 
         obj.transform.localPosition += Vector3.down * (i * (icon.rectTransform.rect.height + IconPadding));
         obj.name = name;
