@@ -480,7 +480,7 @@ namespace ZenMap
 
         [HarmonyPrefix]
         [HarmonyPatch(typeof(MapTable), nameof(MapTable.OnWrite))]
-        private static void MapTable_Write(MapTable __instance, Humanoid user, ItemDrop.ItemData item, ref bool __runOriginal, ref bool __result)
+        private static void MapTable_OnWrite(MapTable __instance, Humanoid user, ItemDrop.ItemData item, ref bool __runOriginal, ref bool __result)
         {
             Logging.Debug("Write the MapTable");
             if (!IsNoMapKey) return;

@@ -216,7 +216,7 @@ internal static class MapTrack
         var pinUiElementIntercept = PinUIElementIntercept;
 
         // replace the IsPointVisible check with a custom method
-        CodeMatch[] matches1 =
+        CodeMatch[] pointVisibleMatches =
         {
             new(OpCodes.Ldloc_S), // loads pin into stack
             new(OpCodes.Ldfld, AccessTools.DeclaredField(typeof(Minimap.PinData), nameof(Minimap.PinData.m_pos))),
@@ -225,7 +225,7 @@ internal static class MapTrack
         };
 
         // track the point by replacing the uiElement field load with a custom method
-        CodeMatch[] matches2 =
+        CodeMatch[] uiElementMatches =
         {
             new(OpCodes.Ldloc_S), // loads pin into stack
             new(OpCodes.Ldfld,
@@ -239,14 +239,14 @@ internal static class MapTrack
         // on the stack, letting the replacement receive (minimap, pin, map) instead of (minimap,
         // position, map).
         return new CodeMatcher(codes)
-            .MatchStartForward(matches1)
+            .MatchStartForward(pointVisibleMatches)
             .ThrowIfInvalid("Unable to match IL sequence1")
             .Advance(1) // select the field
             .SetAndAdvance(OpCodes.Nop, null) // nop out the field load
             .Advance(1) // select the method call
             .Set(OpCodes.Call, pointVisibleIntercept.Method) // replace method call
             // ---
-            .MatchStartForward(matches2)
+            .MatchStartForward(uiElementMatches)
             .ThrowIfInvalid("Unable to match IL sequence2")
             .Advance(1) // select the field load
             .SetAndAdvance(OpCodes.Call, pinUiElementIntercept.Method) // replace field load with custom method
@@ -1004,9 +1004,9 @@ internal static class MapTrack
 
         if (zprefab.TryGetComponent(out Tameable tame))
         {
-            if (zdo.GetString(ZDOVars.s_tamedName, out string tame_name))
+            if (zdo.GetString(ZDOVars.s_tamedName, out string tameName))
             {
-                return tame_name;
+                return tameName;
             }
 
             if (tame.TryGetComponent(out Character creature))
@@ -1019,9 +1019,9 @@ internal static class MapTrack
 
         if (zprefab.TryGetComponent(out MapTable _))
         {
-            if (zdo.GetString(ZDOVars.s_text, out string map_name))
+            if (zdo.GetString(ZDOVars.s_text, out string mapName))
             {
-                return BepInEx.Utility.IsNullOrWhiteSpace(map_name) ? "$map_region_default".Localize() : map_name;
+                return BepInEx.Utility.IsNullOrWhiteSpace(mapName) ? "$map_region_default".Localize() : mapName;
             }
 
             return "$map_region_default".Localize();

@@ -37,7 +37,7 @@ namespace ZenMap
         }
 
         [HarmonyPostfix, HarmonyPatch(typeof(Tameable), nameof(Tameable.UseItem))]
-        static void Tamable_UseItem(Tameable __instance, ItemDrop.ItemData item, bool __result)
+        static void Tameable_UseItem(Tameable __instance, ItemDrop.ItemData item, bool __result)
         {
             if (!__instance.IsTrackedMount())
                 return;
@@ -51,7 +51,7 @@ namespace ZenMap
         }
 
         [HarmonyPostfix, HarmonyPatch(typeof(Tameable), nameof(Tameable.DropSaddle))]
-        static void Tamable_DropSaddle(Tameable __instance, bool __result)
+        static void Tameable_DropSaddle(Tameable __instance, bool __result)
         {
             if (!__instance.IsTrackedMount())
                 return;
