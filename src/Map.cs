@@ -581,45 +581,41 @@ namespace ZenMap
             if (Minimap.instance.m_mode != Minimap.MapMode.Large) return;
             
             TMP_Text biomeName = __instance.m_biomeNameLarge;
+            if (IsGodMode)
             {
-                if (IsGodMode)
-                {
-                    // This is appended before the no-map checks, so the god-mode tag shows in
-                    // every large-map mode.
-                    biomeName.text += "\n<color=yellow>GOD MODE</color>";
-                }
+                // This is appended before the no-map checks, so the god-mode tag shows in
+                // every large-map mode.
+                biomeName.text += "\n<color=yellow>GOD MODE</color>";
             }
             
             if (!IsNoMapKey) return;
             if (!MapLocation.InUse) return;
 
+            biomeName.outlineColor = Color.black;
+            biomeName.outlineWidth = 0.075f;
+            biomeName.alpha = 1f;
+            biomeName.color = Color.white;
+
+            // On gamepad the biome text is cleared, leaving only the label and calendar.
+            if (ZInput.IsGamepadActive())
+                biomeName.text = string.Empty;
+
+            string label = MapLocation.Active.Label;
+            // An unlabelled location keeps the default biome text.
+            if (label.IsNullOrWhiteSpace()) return;
+
+            if (Configs.CalendarShow.Value)
             {
-                biomeName.outlineColor = Color.black;
-                biomeName.outlineWidth = 0.075f;
-                biomeName.alpha = 1f;
-                biomeName.color = Color.white;
-
-                // On gamepad the biome text is cleared, leaving only the label and calendar.
-                if (ZInput.IsGamepadActive())
-                    biomeName.text = string.Empty;
-
-                string label = MapLocation.Active.Label;
-                // An unlabelled location keeps the default biome text.
-                if (label.IsNullOrWhiteSpace()) return;
-
-                if (Configs.CalendarShow.Value)
-                {
-                    string cal = MapLocation.Active.GetCalendarString(ZNet.instance.GetTimeSeconds());
-                    // Tables show live data, so their calendar line is marked as current; map
-                    // items show the time they were copied.
-                    if (!MapLocation.IsMapItem())
-                        cal = "$item_current " + cal;
-                    biomeName.text = $"<size=30>{label}</size>\r\n{cal.Localize()}\r\n{biomeName.text}";
-                }
-                else
-                {
-                    biomeName.text = $"<size=30>{label}</size>\r\n{biomeName.text}";
-                }
+                string cal = MapLocation.Active.GetCalendarString(ZNet.instance.GetTimeSeconds());
+                // Tables show live data, so their calendar line is marked as current; map
+                // items show the time they were copied.
+                if (!MapLocation.IsMapItem())
+                    cal = "$item_current " + cal;
+                biomeName.text = $"<size=30>{label}</size>\r\n{cal.Localize()}\r\n{biomeName.text}";
+            }
+            else
+            {
+                biomeName.text = $"<size=30>{label}</size>\r\n{biomeName.text}";
             }
         }
 
