@@ -74,7 +74,7 @@ internal static class InventoryCheck
 
         // Each item overwrites HaveMap until a map is found, so the final value reflects whether
         // any item was a map.
-        HaveMap = item.GetPrefabName() == MapItem.PrefabName;
+        HaveMap = item.IsMapItem();
 
         if (!HaveMap)
         {
